@@ -85,7 +85,7 @@ public static class SkRaporlar
                     new TabloSutunu("Kalan seans", true), new TabloSutunu("Ertelenmiş gelir", true), new TabloSutunu("Dönemde kullanılan", true),
                     new TabloSutunu("Yanan seans", true), new TabloSutunu("Yanan gelir", true), new TabloSutunu("Gerçek seans başı gelir", true) }, satirlar,
                 new object[] { Ui.Kalin("Toplam"), "", TurkishFormat.SayiKisa(kalanToplam), Ui.Kalin(TurkishFormat.ParaBicim(ert)), TurkishFormat.ParaBicim(kulToplam), TurkishFormat.SayiKisa(yananSeansToplam), TurkishFormat.ParaBicim(yananToplam), "" },
-                bosIleti: "Açık paket yok."), "Paket türüne göre"),
+                bos: "Açık paket yok."), "Paket türüne göre"),
             Ui.Ipucu("Yönetim raporudur, muhasebe kaydı yerine geçmez. Seans paketinde seans birim değeri = KDV hariç satış payı / seans hakkı (telafi seansları ücretsizdir). Süreli üyelikte kalan gün × günlük değer. Gerçek seans başı gelir = (kullanılan + yanan seans geliri) / katılınan seans."));
     }
 
@@ -148,7 +148,7 @@ public static class SkRaporlar
         alt.AddRange(toplam.Values.Select(v => (object)Ui.Kalin(TurkishFormat.ParaBicim(v))));
         alt.Add(Ui.Kalin(TurkishFormat.ParaBicim(toplam.Values.Sum())));
         alt.Add("");
-        return Ui.Kart(Ui.Tablo(sutun, satirlar, alt, bosIleti: "Açık tahsilat yok."), "Açık tutarlar (üye bazında)");
+        return Ui.Kart(Ui.Tablo(sutun, satirlar, alt, bos: "Açık tahsilat yok."), "Açık tutarlar (üye bazında)");
     }
 
     private sealed class Grup

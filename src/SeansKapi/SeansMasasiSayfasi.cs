@@ -560,7 +560,7 @@ public static class SeansMasasiSayfasi
             Aksiyonlar =
             {
                 Ui.Buton("Seans kaydı", "hayalet", "belge", () => Gezgin.Ac("ders_seans", sid)),
-                Ui.Buton("Haftalık program", "ikincil", "takvim", () => Gezgin.Sayfa("program", new { tarih })),
+                Ui.Buton("Haftalık program", "ikincil", "takvim", () => Gezgin.Sayfa("program", new { hafta = tarih })),
             },
         };
     }

@@ -230,7 +230,7 @@ namespace SeansKapi
             if (iptal) kart.Opacity = 0.55;
             kart.ToolTip = ders?.Metin("ad") + " · " + TurkishFormat.TarihBicim(s["tarih"]) + " " + SessionRules.SaatMetni(s["baslangic_saati"]) + "–" + SessionRules.SaatMetni(s["bitis_saati"]) + "\nSeans masasını aç";
             long id = s.Id;
-            kart.MouseLeftButtonUp += (_, e) => { e.Handled = true; Gezgin.Sayfa("seans-masasi", new IdArgument<long>(id)); };
+            kart.MouseLeftButtonUp += (_, e) => { e.Handled = true; Gezgin.Sayfa("seans-masasi", new { seans = id }); };
             return kart;
         }
     }

@@ -45,9 +45,9 @@ public static class SkArayuz
                 ? Ui.Rozet("En az " + min + " kişi", "turuncu", compact: true) : null;
         string ad = tip?.MetinVeyaNull("ad") ?? "—";
         long sid = s.Id;
-        object dersHucre = baglanti ? (object)Ui.Baglanti(ad, () => Gezgin.Sayfa("seans-masasi", new IdArgument<long>(sid))) : ad;
-        var doluY = Ui.Yazi(dolu + " / " + kap, size: 13);
-        var hucre = JoinRow(doluY, s.Tam("bekleyen_sayisi") > 0 ? Ui.Yazi("+" + s.Tam("bekleyen_sayisi") + " bekleme", ikincil: true, size: 11.5) : null,
+        object dersHucre = baglanti ? (object)Ui.Baglanti(ad, () => Gezgin.Sayfa("seans-masasi", new { seans = sid })) : ad;
+        var doluY = Ui.Yazi(dolu + " / " + kap, boyut: 13);
+        var hucre = JoinRow(doluY, s.Tam("bekleyen_sayisi") > 0 ? Ui.Yazi("+" + s.Tam("bekleyen_sayisi") + " bekleme", soluk: true, boyut: 11.5) : null,
             rozet);
         return new object[]
         {
@@ -111,11 +111,11 @@ public static class SkArayuz
             }
         }
         if (app.Kimlik.Izin("satis", "yaz"))
-            AddAction(Ui.Buton("Paket sat", "ana", "sepet", () => Gezgin.YeniKayit("satis", new BoxedValue<long>(id))));
+            AddAction(Ui.Buton("Paket sat", "ana", "sepet", () => Gezgin.YeniKayit("satis", new { uye_id = id })));
         if (app.Kimlik.Izin("rezervasyon", "yaz"))
-            AddAction(Ui.Buton("Rezervasyon", "ikincil", "takvim", () => Gezgin.YeniKayit("rezervasyon", new BoxedValue<long>(id))));
+            AddAction(Ui.Buton("Rezervasyon", "ikincil", "takvim", () => Gezgin.YeniKayit("rezervasyon", new { uye_id = id })));
         if (app.Kimlik.Izin("olcum", "yaz"))
-            AddAction(Ui.Buton("Ölçüm gir", "ikincil", "nabiz", () => Gezgin.YeniKayit("olcum", new BoxedValue<long>(id))));
+            AddAction(Ui.Buton("Ölçüm gir", "ikincil", "nabiz", () => Gezgin.YeniKayit("olcum", new { uye_id = id })));
         AddAction(WaButon(k.Metin("telefon"), "Merhaba " + k.Metin("ad_soyad") + ", "));
         if (dugmeler.Children.Count > 0) ic.Children.Add(dugmeler);
         return Ui.Bolum("Özet", ic);
@@ -151,7 +151,7 @@ public static class SkArayuz
         {
             long id = u.Id;
             ic.Children.Add(Ui.Yatay(
-                Ui.Buton("Dondurma kaydı", "ikincil", "kar", () => Gezgin.YeniKayit("dondurma", new RecordArgument<long>(id)))));
+                Ui.Buton("Dondurma kaydı", "ikincil", "kar", () => Gezgin.YeniKayit("dondurma", new { uyelik_id = id }))));
         }
         return Ui.Bolum("Paket kullanımı", ic);
     }
@@ -164,7 +164,7 @@ public static class SkArayuz
         var liste = app.Listele("olcum", new Kosul { ["uye_id"] = o.Tam("uye_id") }, "tarih ASC, id ASC");
         if (liste.Count < 2)
             return Ui.Bolum("Gelişim", Ui.Yazi("Gelişim karşılaştırması için en az iki ölçüm gerekir.",
-                true, size: 13, wrap: true));
+                true, boyut: 13, wrap: true));
         Kayit ilk = liste[0], son = liste[liste.Count - 1], onceki = liste[liste.Count - 2];
         var satir = new List<object[]>();
         foreach (var (kod, ad) in new[] { ("kilo_kg", "Kilo (kg)"), ("vki", "VKİ"), ("yag_orani", "Yağ oranı (%)"),
@@ -208,9 +208,9 @@ public static class SkArayuz
     public static readonly TabloSutunu[] SeansSutunlari =
     {
         new TabloSutunu("Saat"),
-        new TabloSutunu("Ders", genislik: "2*"),
-        new TabloSutunu("Eğitmen", genislik: "2*"),
-        new TabloSutunu("Salon", genislik: "2*"),
+        new TabloSutunu("Ders", Oran: "2*"),
+        new TabloSutunu("Eğitmen", Oran: "2*"),
+        new TabloSutunu("Salon", Oran: "2*"),
         new TabloSutunu("Dolu / kapasite"),
     };
 

@@ -1,6 +1,6 @@
-using ALMERO.Arayuz;
-using ALMERO.Belge;
-using ALMERO.Veri;
+using CY.Arayuz;
+using CY.Belge;
+using CY.Veri;
 
 namespace SeansKapi;
 
@@ -134,8 +134,8 @@ public sealed class SeansKapiSektoru : ArayuzSektoru
         });
 
         // ---- pano ----
-        d.PanoOzel(6, SkArayuz.PanoBugun);
-        d.PanoOzel(7, SkArayuz.PanoYenileme);
+        d.PanoOzel(6, app => SkArayuz.PanoBugun(app));
+        d.PanoOzel(7, app => SkArayuz.PanoYenileme(app));
 
         // ---- raporlar ----
         d.Rapor("ertelenmis-gelir", (app, ctx) => SkRaporlar.ErtelenmisGelir(app, ctx));
@@ -165,13 +165,13 @@ public sealed class SeansKapiSektoru : ArayuzSektoru
     public override IEnumerable<EkranSenaryosu> EkranSenaryolari(Uygulama app)
     {
         var bekleyen = app.Listele("ders_seans", new Kosul { ["durum"] = "planli", ["bekleyen_sayisi >"] = 0 }, "tarih ASC", 1).FirstOrDefault();
-        if (bekleyen is not null) yield return new EkranSenaryosu("sayfa-seans-masasi-bekleme", "s:seans-masasi", new IdArgument<long>(bekleyen.Id));
+        if (bekleyen is not null) yield return new EkranSenaryosu("sayfa-seans-masasi-bekleme", "s:seans-masasi", new { seans = bekleyen.Id });
         var dolu = app.Listele("ders_seans", new Kosul { ["tarih >="] = TurkishFormat.Bugun(), ["durum"] = "planli", ["dolu_sayisi >"] = 2 }, "tarih ASC, baslangic_saati ASC", 1).FirstOrDefault();
-        if (dolu is not null) yield return new EkranSenaryosu("sayfa-seans-masasi-harita", "s:seans-masasi", new IdArgument<long>(dolu.Id));
+        if (dolu is not null) yield return new EkranSenaryosu("sayfa-seans-masasi-harita", "s:seans-masasi", new { seans = dolu.Id });
         var gecmis = app.Listele("ders_seans", new Kosul { ["durum"] = "planli", ["tarih <"] = TurkishFormat.Bugun() }, "tarih DESC", 1).FirstOrDefault();
-        if (gecmis is not null) yield return new EkranSenaryosu("sayfa-seans-masasi-yoklama", "s:seans-masasi", new IdArgument<long>(gecmis.Id));
-        yield return new EkranSenaryosu("sayfa-program-gelecek-hafta", "s:program", new ValueArgument<string>(TurkishFormat.TarihEkle(TurkishFormat.Bugun(), 7, "day")));
-        yield return new EkranSenaryosu("sayfa-hakedis-bu-ay", "s:hakedis", new PeriodArgument<string>(TurkishFormat.Bugun()[..7]));
+        if (gecmis is not null) yield return new EkranSenaryosu("sayfa-seans-masasi-yoklama", "s:seans-masasi", new { seans = gecmis.Id });
+        yield return new EkranSenaryosu("sayfa-program-gelecek-hafta", "s:program", new { hafta = TurkishFormat.TarihEkle(TurkishFormat.Bugun(), 7, "day") });
+        yield return new EkranSenaryosu("sayfa-hakedis-bu-ay", "s:hakedis", new { ay = TurkishFormat.Bugun()[..7] });
     }
 
     public override Marka Marka { get; } = new()
