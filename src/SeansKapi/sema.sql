@@ -326,7 +326,7 @@ CREATE TABLE `tahsilat` (
 
 CREATE TABLE `rezervasyon` (
     `id`                 INTEGER PRIMARY KEY AUTOINCREMENT,
-    `ders_seans_id`      INTEGER REFERENCES `ders_seans`(`id`) ON DELETE CASCADE,
+    `ders_seans_id`      INTEGER REFERENCES `ders_seans`(`id`),           -- rezervasyonlu seans silinmez; iptal edilir
     `uye_id`             INTEGER REFERENCES `uye`(`id`),
     `durum`              TEXT DEFAULT 'rezerve',   -- rezerve, bekleme, katildi, gelmedi, iptal, gec_iptal, ders_iptal
     `kaynak`             TEXT,                 -- resepsiyon, telefon, whatsapp, egitmen
