@@ -71,14 +71,17 @@ static class Masaustu
             F(ad, RenkAraclari.Coz(hex));
     }
 
-    /// <summary>Ekran senaryolarını (hedef "s:sayfa") 1280×800 PNG olarak klasöre yazar. Veritabanı boşsa demo ile kurulur.</summary>
+    /// <summary>Ekran senaryolarını (hedef "s:sayfa") 1280×800 PNG olarak klasöre yazar. Yalnızca yeni veritabanında: önce demo ile kurulur.</summary>
     static int EkranlariYaz(Uygulama app, ArayuzSektoru sektor, string klasor)
     {
         Directory.CreateDirectory(klasor);
-        if (app.IlkAcilis)
-            app.Db.Islem(() => Kurulum.IlkKurulum(app, sektor.DemoFirmaAdi, "Ekran Yöneticisi", "ekran@" + sektor.Marka.AsciiAd.ToLowerInvariant() + ".local",
-                Convert.ToHexString(RandomNumberGenerator.GetBytes(12)), true));
-        else YoneticiOturumu(app);
+        if (!app.IlkAcilis)
+        {
+            Console.Error.WriteLine("--ekran yeni bir veritabanı dosyası ister (demo verisiyle kurulur).");
+            return 1;
+        }
+        app.Db.Islem(() => Kurulum.IlkKurulum(app, sektor.DemoFirmaAdi, "Ekran Yöneticisi", "ekran@" + sektor.Marka.AsciiAd.ToLowerInvariant() + ".local",
+            Convert.ToHexString(RandomNumberGenerator.GetBytes(12)), true));
 
         int hatali = 0;
         foreach (var s in sektor.EkranSenaryolari(app).ToList())
@@ -97,16 +100,6 @@ static class Masaustu
             }
         }
         return hatali == 0 ? 0 : 1;
-    }
-
-    /// <summary>Ekran kipinde parolasız oturum: ilk etkin yönetici.</summary>
-    static void YoneticiOturumu(Uygulama app)
-    {
-        var u = app.Db.Satir("SELECT * FROM `cy_kullanici` WHERE `rol` = 'yonetici' AND `aktif` = 1 ORDER BY `id` LIMIT 1")
-            ?? throw new Hata("Yönetici kullanıcı yok.");
-        app.Kimlik.KullaniciId = u.Id;
-        app.Kimlik.Ad = u.Metin("ad_soyad");
-        app.Kimlik.Rol = u.Metin("rol");
     }
 
     static void PngYaz(UIElement icerik, string dosya)

@@ -10,7 +10,7 @@ namespace CY.Belge;
 
 public enum Hiza { Sola, Ortala, Saga }
 
-/// <summary>Belgenin altındaki imza yeri.</summary>
+/// <summary>Belgenin altındaki imza yeri; alanları düz metindir (çağıranlar adı kaçırmadan verir, `**` işlenmez).</summary>
 public sealed record Signature(string Baslik, string Ad, string ImzaEtiketi = "İmza");
 
 /// <summary>Belgeyi düz bir HTML dosyası olarak kurar. Metinler HTML'e kaçırılır, `**x**` kalın yazılır.</summary>
@@ -74,7 +74,7 @@ public sealed class BelgeYazici
 
     public void Imzalar(params Signature[] imzalar) =>
         Ekle("<div class=\"imzalar\">" + string.Concat(imzalar.Select(i =>
-            $"<div class=\"imza\"><div class=\"baslik\">{Bic(i.Baslik)}</div><div>{Bic(i.Ad)}</div><div class=\"cizgi\">{Bic(i.ImzaEtiketi)}</div></div>")) + "</div>");
+            $"<div class=\"imza\"><div class=\"baslik\">{Kac(i.Baslik)}</div><div>{Kac(i.Ad)}</div><div class=\"cizgi\">{Kac(i.ImzaEtiketi)}</div></div>")) + "</div>");
 
     const string Stil = """
         body { font-family: sans-serif; font-size: 10.5pt; max-width: 800px; margin: 24px auto; color: #222; }
