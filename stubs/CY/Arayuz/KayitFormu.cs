@@ -13,6 +13,8 @@ sealed class KayitFormu : Window
     readonly string tablo;
     readonly long id;
     readonly List<(string Ad, string Tur, Control Girdi, string Ilk)> alanlar = new();
+    /// <summary>Kalem tablosu olan kayıtta (satışın paket satırları gibi) her satırın girdileri.</summary>
+    readonly List<List<(string Ad, string Tur, TextBox Girdi)>>? kalemler;
     long? kaydedilen;
 
     /// <summary>Formu kipli açar (id 0 = yeni kayıt, onDeger'in özellikleri alanları doldurur); kaydedildiyse kaydın id'si.</summary>
@@ -78,6 +80,29 @@ sealed class KayitFormu : Window
         }
 
         var govde = Ui.Dikey(16, Ui.Kart(izgara));
+        if (app.DetayTablosu(tablo) is { } detay)
+        {
+            kalemler = new();
+            var kolonlar = app.Db.Satirlar("SELECT `name`, `type` FROM pragma_table_info(?)", detay)
+                .Where(k => k.Metin("name") is not ("id" or "olusturma" or "olusturan_id") && k.Metin("name") != tablo + "_id").ToList();
+            var kalemIzgara = new Grid();
+            foreach (var k in kolonlar)
+            {
+                kalemIzgara.ColumnDefinitions.Add(new ColumnDefinition());
+                Ui.Koy(kalemIzgara, Ui.Yazi(Etiket(k.Metin("name")), true, 12), 0, kalemIzgara.ColumnDefinitions.Count - 1);
+            }
+            kalemIzgara.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            void SatirEkle(Kayit? satir)
+            {
+                kalemIzgara.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                var girdiler = kolonlar.Select(k => (k.Metin("name"), k.Metin("type").ToUpperInvariant(), new TextBox { Text = satir?.Metin(k.Metin("name")) ?? "" })).ToList();
+                for (int i = 0; i < girdiler.Count; i++) Ui.Koy(kalemIzgara, girdiler[i].Item3, kalemIzgara.RowDefinitions.Count - 1, i, 1, new Thickness(0, 2, 6, 2));
+                kalemler.Add(girdiler);
+            }
+            foreach (var satir in kayit is null ? [] : app.Kalemler(tablo, id)) SatirEkle(satir);
+            if (kalemler.Count == 0) SatirEkle(null);
+            govde.Children.Add(Ui.Kart(Ui.Dikey(8, kalemIzgara, Ui.Buton("Satır ekle", "hayalet", "ekle", () => SatirEkle(null))), "Kalemler"));
+        }
         if (kayit != null && app.Davranis.Detaylar.TryGetValue(tablo, out var detaylar))
             foreach (var d in detaylar) govde.Children.Add(Ui.Kart(AnaPencere.Guvenli(() => (UIElement)d(kayit, app))));
 
@@ -120,8 +145,14 @@ sealed class KayitFormu : Window
             var metin = girdi is ComboBox c ? (c.SelectedItem as SecimOgesi)?.Deger ?? "" : ((TextBox)girdi).Text;
             if (id == 0 ? metin.Trim().Length > 0 : metin != ilk) degisen[ad] = Donustur(metin, tur);
         }
-        if (id > 0 && degisen.Count == 0) { Close(); return; }
-        try { kaydedilen = app.Kaydet(tablo, degisen, id > 0 ? id : null); }
+        var dt = kalemler?.Where(g => g.Any(x => x.Girdi.Text.Trim().Length > 0)).Select(g =>
+        {
+            var k = new Kayit();
+            foreach (var (ad, tur, girdi) in g) k[ad] = Donustur(girdi.Text, tur);
+            return k;
+        }).ToArray();
+        if (id > 0 && degisen.Count == 0 && dt is null) { Close(); return; }
+        try { kaydedilen = app.Kaydet(tablo, degisen, id > 0 ? id : null, dt); }
         catch (Exception e) { Pencere.HataGoster(this, e.Message); return; }
         app.Bildir("basari", "Kaydedildi.");
         KayitIslemleri.Duyur(tablo, kaydedilen.Value);

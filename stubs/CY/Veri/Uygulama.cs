@@ -146,9 +146,9 @@ public sealed class Uygulama : IDisposable
     }
 
     // ---------------- yazma ----------------
-    string? DetayTablosu(string tablo) => TabloVar(tablo + "_kalem") ? tablo + "_kalem" : null;
+    internal string? DetayTablosu(string tablo) => TabloVar(tablo + "_kalem") ? tablo + "_kalem" : null;
 
-    Kayit[] Kalemler(string tablo, long id) => DetayTablosu(tablo) is { } dt
+    internal Kayit[] Kalemler(string tablo, long id) => DetayTablosu(tablo) is { } dt
         ? Db.Satirlar("SELECT * FROM `" + dt + "` WHERE `" + tablo + "_id` = ? ORDER BY `id`", id).ToArray()
         : Array.Empty<Kayit>();
 
