@@ -149,7 +149,7 @@ sealed class AnaPencere : Window
         {
             var sayfa = new SayfaIcerigi(Guvenli(() => ListeTablosu(tablo, filtre)), baslik)
             {
-                AltBaslik = string.Join(", ", Pencere.Ozellikler(filtre).Select(x => KayitFormu.Etiket(x.Ad) + ": " + App.Goster(tablo, x.Ad, x.Deger))),
+                AltBaslik = string.Join(", ", SayfaBaglami.Ozellikler(filtre).Select(x => KayitFormu.Etiket(x.Ad) + ": " + App.Goster(tablo, x.Ad, x.Deger))),
             };
             if (App.Kimlik.Izin(tablo, "yaz")) sayfa.Aksiyonlar.Add(Ui.Buton("Yeni", "ana", "ekle", () => KayitFormu.Ac(App, tablo, 0, filtre)));
             Goster(Sahne(sayfa, baslik), Ciz, tablo);
@@ -160,7 +160,7 @@ sealed class AnaPencere : Window
     UIElement ListeTablosu(string tablo, object? filtre)
     {
         var kosul = new Kosul();
-        foreach (var (ad, deger) in Pencere.Ozellikler(filtre)) kosul[ad] = deger;
+        foreach (var (ad, deger) in SayfaBaglami.Ozellikler(filtre)) kosul[ad] = deger;
         var kayitlar = App.Listele(tablo, kosul, "`id` DESC", 500);
         var kolonlar = App.Kolonlar(tablo).Select(k => k.Ad).Where(k => k is not ("olusturma" or "olusturan_id")).ToList();
         var secimli = App.Db.Satirlar("SELECT DISTINCT `alan` FROM `cy_secim` WHERE `tablo` = ?", tablo).Select(r => r.Metin("alan")).ToHashSet();

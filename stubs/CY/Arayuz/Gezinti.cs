@@ -104,10 +104,6 @@ static class Pencere
 
     internal static StackPanel Satir(string etiket, UIElement girdi) => Ui.Dikey(3, Ui.Yazi(etiket, true, 12), girdi);
 
-    /// <summary>Anonim nesnenin özellikleri (ad, ham değer).</summary>
-    internal static IEnumerable<(string Ad, object? Deger)> Ozellikler(object? o) =>
-        o is null ? [] : o.GetType().GetProperties().Select(p => (p.Name, p.GetValue(o)));
-
     /// <summary>Hata iletisi kutusu.</summary>
     internal static void HataGoster(Window? sahip, string mesaj)
     {

@@ -49,7 +49,7 @@ sealed class KayitFormu : Window
         Pencere.SahipAta(this);
 
         var on = new Kayit();
-        foreach (var (ad, deger) in Pencere.Ozellikler(onDeger)) on[ad] = deger;
+        foreach (var (ad, deger) in SayfaBaglami.Ozellikler(onDeger)) on[ad] = deger;
         var secenekler = app.Db.Satirlar("SELECT `alan`, `deger`, `etiket` FROM `cy_secim` WHERE `tablo` = ? ORDER BY `sira`", tablo)
             .GroupBy(r => r.Metin("alan"))
             .ToDictionary(g => g.Key, g => g.Select(r => new SecimOgesi(r.Metin("deger"), r.Metin("etiket"))).ToList());

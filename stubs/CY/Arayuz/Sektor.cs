@@ -50,9 +50,13 @@ public sealed class SayfaBaglami
         foreach (var (ad, deger) in Argumanlar(arguman)) Parametreler[ad] = deger;
     }
 
+    /// <summary>Anonim nesnenin özellikleri (ad, ham değer).</summary>
+    internal static IEnumerable<(string Ad, object? Deger)> Ozellikler(object? o) =>
+        o is null ? [] : o.GetType().GetProperties().Select(p => (p.Name, p.GetValue(o)));
+
     /// <summary>Anonim nesnenin özelliklerini ad → metin olarak verir.</summary>
-    public static IEnumerable<(string Ad, string? Deger)> Argumanlar(object? arguman) =>
-        arguman is null ? [] : arguman.GetType().GetProperties().Select(p => (p.Name, p.GetValue(arguman) switch
+    static IEnumerable<(string Ad, string? Deger)> Argumanlar(object? arguman) =>
+        Ozellikler(arguman).Select(x => (x.Ad, x.Deger switch
         {
             null => null,
             DateTime t => t.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture),
