@@ -23,7 +23,7 @@ public sealed class RezervasyonTestleri : IDisposable
     }
 
     [Fact]
-    public void Seans_bitis_kapasite_ve_cakisma()
+    public void SeansBitisKapasiteVeCakisma()
     {
         var (salon, _) = st.Salon(3);
         long eg = st.Egitmen(), dt = st.DersTipi();
@@ -37,7 +37,7 @@ public sealed class RezervasyonTestleri : IDisposable
     }
 
     [Fact]
-    public void Rezervasyon_kredi_alet_ve_bekleme_sirasi()
+    public void RezervasyonKrediAletVeBeklemeSirasi()
     {
         var (salon, al) = st.Salon(2);
         var seans = st.Seans(st.DersTipi(), salon, st.Egitmen(), Studyo.Gun(10));
@@ -56,7 +56,7 @@ public sealed class RezervasyonTestleri : IDisposable
     }
 
     [Fact]
-    public void Rezervasyon_retleri_kendi_mesajiyla()
+    public void RezervasyonRetleriKendiMesajiyla()
     {
         var (salon, _) = st.Salon(3);
         var eg = st.Egitmen();
@@ -83,7 +83,7 @@ public sealed class RezervasyonTestleri : IDisposable
     }
 
     [Fact]
-    public void Iptal_ders_tipi_suresi_kredi_orani_ve_geri_alma()
+    public void IptalDersTipiSuresiKrediOraniVeGeriAlma()
     {
         var (salon, _) = st.Salon(2);
         long eg = st.Egitmen(), dt = st.DersTipi(new Kayit { ["iptal_suresi_saat"] = 24 });
@@ -107,7 +107,7 @@ public sealed class RezervasyonTestleri : IDisposable
     }
 
     [Fact]
-    public void Bekleme_listesi_otomatik_ve_kapanista_elle()
+    public void BeklemeListesiOtomatikVeKapanistaElle()
     {
         var (salon, al) = st.Salon(1);
         long eg = st.Egitmen(), dt = st.DersTipi(), paket = st.Paket();
@@ -128,7 +128,7 @@ public sealed class RezervasyonTestleri : IDisposable
     }
 
     [Fact]
-    public void Alet_arizasi_bekleme_basina_alir_onarim_geri_alir()
+    public void AletArizasiBeklemeBasinaAlirOnarimGeriAlir()
     {
         var (salon, al) = st.Salon(2);
         var paket = st.Paket();
@@ -144,7 +144,7 @@ public sealed class RezervasyonTestleri : IDisposable
     }
 
     [Fact]
-    public void Ders_iptali_tum_kredileri_iade_eder()
+    public void DersIptaliTumKredileriIadeEder()
     {
         var (salon, _) = st.Salon(1);
         var paket = st.Paket();
@@ -157,7 +157,7 @@ public sealed class RezervasyonTestleri : IDisposable
     }
 
     [Fact]
-    public void Yoklama_kredi_seviye_ve_gelmeme_cezasi()
+    public void YoklamaKrediSeviyeVeGelmemeCezasi()
     {
         var (salon, _) = st.Salon(3);
         long eg = st.Egitmen(), dt = st.DersTipi(), paket = st.Paket();
@@ -180,7 +180,7 @@ public sealed class RezervasyonTestleri : IDisposable
     }
 
     [Fact]
-    public void Hafta_kopyalama_atlananlari_sayar()
+    public void HaftaKopyalamaAtlananlariSayar()
     {
         var hb = SessionRules.HaftaBasi(Studyo.Gun(14));
         string Gun(int n) => TurkishFormat.TarihEkle(hb, n);
