@@ -56,7 +56,7 @@ CREATE TABLE `cy_belge` (
 
 CREATE TABLE `cy_rol_izin` (
     `rol`   TEXT,
-    `tablo` TEXT,                              -- * = bütün tablolar
+    `tablo` TEXT,
     `oku`   INTEGER,
     `yaz`   INTEGER,
     PRIMARY KEY (`rol`, `tablo`)

@@ -15,12 +15,11 @@ public sealed class Kimlik
     readonly Db db;
     internal Kimlik(Db db) => this.db = db;
     public long? KullaniciId { get; internal set; }
-    public string? Ad { get; internal set; }
     public string? Rol { get; internal set; }
     public bool Yonetici => Rol == "yonetici";
 
     public bool Izin(string tablo, string islem) => Yonetici || (Rol != null && db.DegerTam(
-        "SELECT COUNT(*) FROM `cy_rol_izin` WHERE `rol` = ? AND `tablo` IN (?, '*') AND " + (islem == "yaz" ? "`yaz`" : "`oku`") + " = 1", Rol, tablo) > 0);
+        "SELECT COUNT(*) FROM `cy_rol_izin` WHERE `rol` = ? AND `tablo` = ? AND " + (islem == "yaz" ? "`yaz`" : "`oku`") + " = 1", Rol, tablo) > 0);
 
     public bool RolIzinli(string[] roller) => Yonetici || (Rol != null && roller.Contains(Rol));
 }
@@ -253,7 +252,6 @@ public sealed class Uygulama : IDisposable
         if (p.Length != 2 || !CryptographicOperations.FixedTimeEquals(Encoding.ASCII.GetBytes(Ozet(parola, Convert.FromHexString(p[0]))), Encoding.ASCII.GetBytes(u.Metin("parola_ozeti"))))
             return false;
         Kimlik.KullaniciId = u.Id;
-        Kimlik.Ad = u.Metin("ad_soyad");
         Kimlik.Rol = u.Metin("rol");
         return true;
     }
