@@ -72,10 +72,12 @@ public static partial class SessionRules
         var tip = Tip(app, s);
         s["tarih"] = Gun(s["tarih"]);
         s["baslangic_saati"] = SaatMetni(s["baslangic_saati"]);
-        s["bitis_saati"] = SaatMetni(SeansZamani(s).AddMinutes(tip.Tam("sure_dk")));
+        // bitiş ve çakışma yalnızca yeni seansta ya da zamanı, tipi, salonu veya eğitmeni değişince
+        var degisti = eski is null || new[] { "tarih", "baslangic_saati", "ders_tipi_id", "salon_alan_id", "egitmen_id" }.Any(a => s.Metin(a) != eski.Metin(a));
+        if (degisti) s["bitis_saati"] = SaatMetni(SeansZamani(s).AddMinutes(tip.Tam("sure_dk")));
         if (eski is null || s.Tam("salon_alan_id") != eski.Tam("salon_alan_id") || s.Tam("ders_tipi_id") != eski.Tam("ders_tipi_id"))
             s["kapasite"] = Kapasite(app, s, tip);
-        if (s.Metin("durum") != "iptal" && app.Db.DegerTam("SELECT COUNT(*) FROM `ders_seans` WHERE `id` != ? AND `durum` != 'iptal' AND `tarih` = ? AND (`salon_alan_id` = ? OR `egitmen_id` = ?) "
+        if (degisti && s.Metin("durum") != "iptal" && app.Db.DegerTam("SELECT COUNT(*) FROM `ders_seans` WHERE `id` != ? AND `durum` != 'iptal' AND `tarih` = ? AND (`salon_alan_id` = ? OR `egitmen_id` = ?) "
             + "AND `baslangic_saati` < ? AND `bitis_saati` > ?", s.Id, s["tarih"], s["salon_alan_id"], s["egitmen_id"], s["bitis_saati"], s["baslangic_saati"]) > 0)
             throw new Hata("Bu saatte salonda ya da eğitmende başka bir seans var (çakışma).");
     }
@@ -196,22 +198,25 @@ public static partial class SessionRules
         var s = app.Bul("ders_seans", seansId) ?? throw new Hata("Seans bulunamadı.");
         if (s.Metin("durum") == "iptal") throw new Hata("İptal edilmiş seansın yoklaması alınamaz.");
         if (!s.Bos("hakedis_id")) throw new Hata("Hakedişe giren seansın yoklaması değiştirilemez.");
-        var n = 0;
-        foreach (var r in app.Db.Satirlar("SELECT `id` FROM `rezervasyon` WHERE `ders_seans_id` = ? AND `durum` IN " + Yer, seansId))
+        return app.Db.Islem(() =>
         {
-            var k = isaret.GetValueOrDefault(r.Id) == "katildi";
-            if (k) n++;
-            app.Kaydet("rezervasyon", new Kayit { ["durum"] = k ? "katildi" : "gelmedi", ["kredi_durumu"] = k ? "kullanildi" : "yandi" }, r.Id, null, Ses);
-        }
-        foreach (var id in yukselt)
-            app.Db.Calistir("UPDATE `uye` SET `seviye` = CASE `seviye` WHEN 'baslangic' THEN 'orta' WHEN 'orta' THEN 'ileri' ELSE `seviye` END WHERE `id` = ?", id);
-        var esik = Ayar(app, "gelmedi_ceza_esigi", 3);
-        if (esik > 0)
-            app.Db.Calistir("UPDATE `uye` SET `rezervasyon_engel_bitis` = ? WHERE `id` IN (SELECT `uye_id` FROM `rezervasyon` WHERE `ders_seans_id` = ? AND `durum` = 'gelmedi') "
-                + "AND (SELECT COUNT(*) FROM `rezervasyon` r WHERE r.`uye_id` = `uye`.`id` AND r.`durum` = 'gelmedi' AND r.`seans_tarihi` >= ?) >= ?",
-                TurkishFormat.TarihEkle(TurkishFormat.Bugun(), (int)Ayar(app, "rezervasyon_engel_gun", 7)), seansId, TurkishFormat.TarihEkle(TurkishFormat.Bugun(), -30), esik);
-        app.Kaydet("ders_seans", new Kayit { ["durum"] = "yapildi", ["yoklama_tamam"] = 1, ["yoklama_zamani"] = Simdi().ToString("yyyy-MM-dd HH:mm:ss", Inv) }, seansId, null, Ses);
-        return n;
+            var n = 0;
+            foreach (var r in app.Db.Satirlar("SELECT `id` FROM `rezervasyon` WHERE `ders_seans_id` = ? AND `durum` IN " + Yer, seansId))
+            {
+                var k = isaret.GetValueOrDefault(r.Id) == "katildi";
+                if (k) n++;
+                app.Kaydet("rezervasyon", new Kayit { ["durum"] = k ? "katildi" : "gelmedi", ["kredi_durumu"] = k ? "kullanildi" : "yandi" }, r.Id, null, Ses);
+            }
+            foreach (var id in yukselt)
+                app.Db.Calistir("UPDATE `uye` SET `seviye` = CASE `seviye` WHEN 'baslangic' THEN 'orta' WHEN 'orta' THEN 'ileri' ELSE `seviye` END WHERE `id` = ?", id);
+            var esik = Ayar(app, "gelmedi_ceza_esigi", 3);
+            if (esik > 0)
+                app.Db.Calistir("UPDATE `uye` SET `rezervasyon_engel_bitis` = ? WHERE `id` IN (SELECT `uye_id` FROM `rezervasyon` WHERE `ders_seans_id` = ? AND `durum` = 'gelmedi') "
+                    + "AND (SELECT COUNT(*) FROM `rezervasyon` r WHERE r.`uye_id` = `uye`.`id` AND r.`durum` = 'gelmedi' AND r.`seans_tarihi` >= ?) >= ?",
+                    TurkishFormat.TarihEkle(TurkishFormat.Bugun(), (int)Ayar(app, "rezervasyon_engel_gun", 7)), seansId, TurkishFormat.TarihEkle(TurkishFormat.Bugun(), -30), esik);
+            app.Kaydet("ders_seans", new Kayit { ["durum"] = "yapildi", ["yoklama_tamam"] = 1, ["yoklama_zamani"] = Simdi().ToString("yyyy-MM-dd HH:mm:ss", Inv) }, seansId, null, Ses);
+            return n;
+        });
     }
 
     /// <summary>Haftanın iptal edilmemiş seansları sonraki haftalara; var olan ya da çakışan seanslar atlanır.</summary>

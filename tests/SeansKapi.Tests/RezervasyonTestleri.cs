@@ -180,6 +180,21 @@ public sealed class RezervasyonTestleri : IDisposable
     }
 
     [Fact]
+    public void YoklamaDersSuresiUzayincaPesPeseSeanstaDaKapanir()
+    {
+        var (salon, _) = st.Salon(2);
+        long eg = st.Egitmen(), dt = st.DersTipi();
+        var u = st.Uye();
+        st.Sat(u, st.Paket(), new Kayit { ["tarih"] = Studyo.Gun(-5) });
+        var seans = st.Seans(dt, salon, eg, Studyo.Gun(-1), "09:00");
+        st.Seans(dt, salon, eg, Studyo.Gun(-1), "09:50");
+        var r = st.Rez(seans, u);
+        st.Kaydet("ders_tipi", new Kayit { ["sure_dk"] = 60 }, dt);
+        Assert.Equal(1, SessionRules.YoklamaTamamla(App, seans, new() { [r] = "katildi" }, []));
+        Assert.Equal(("yapildi", "09:50", "katildi"), (S(seans).Metin("durum"), S(seans).Metin("bitis_saati"), R(r).Metin("durum")));
+    }
+
+    [Fact]
     public void HaftaKopyalamaAtlananlariSayar()
     {
         var hb = SessionRules.HaftaBasi(Studyo.Gun(14));
