@@ -162,7 +162,8 @@ sealed class AnaPencere : Window
         var kosul = new Kosul();
         foreach (var (ad, deger) in SayfaBaglami.Ozellikler(filtre)) kosul[ad] = deger;
         var kayitlar = App.Listele(tablo, kosul, "`id` DESC", 500);
-        var kolonlar = App.Kolonlar(tablo).Select(k => k.Ad).Where(k => k is not ("olusturma" or "olusturan_id")).ToList();
+        var kolonlar = App.Kolonlar(tablo).Select(k => k.Ad).Where(k => k is not ("olusturma" or "olusturan_id"))
+            .Concat(App.Davranis.Sanallar.GetValueOrDefault(tablo)?.Select(s => s.Alan) ?? []).ToList();
         var secimli = App.Db.Satirlar("SELECT DISTINCT `alan` FROM `cy_secim` WHERE `tablo` = ?", tablo).Select(r => r.Metin("alan")).ToHashSet();
         var tablolar = App.Db.Satirlar("SELECT `tablo` FROM `cy_tablo`").Select(r => r.Metin("tablo")).ToHashSet();
         var onbellek = new Dictionary<(string, string), string>();

@@ -159,7 +159,7 @@ sealed class KayitFormu : Window
         Close();
     }
 
-    /// <summary>Metni kolon türüne göre çevirir: INTEGER → long, NUMERIC/REAL → decimal (virgüllüyse Türkçe), boş → null.</summary>
+    /// <summary>Metni kolon türüne göre çevirir: INTEGER → long, NUMERIC/REAL → decimal (virgüllüyse Türkçe), Türkçe tarih → yyyy-MM-dd, boş → null.</summary>
     static object? Donustur(string metin, string tur)
     {
         metin = metin.Trim();
@@ -167,6 +167,7 @@ sealed class KayitFormu : Window
         if (tur.Contains("INT") && long.TryParse(metin, NumberStyles.Integer, CultureInfo.InvariantCulture, out var l)) return l;
         var kultur = metin.Contains(',') ? TurkishFormat.Kultur : CultureInfo.InvariantCulture;
         if ((tur.Contains("NUM") || tur.Contains("REAL") || tur.Contains("DEC")) && decimal.TryParse(metin, NumberStyles.Number, kultur, out var d)) return d;
+        if (DateTime.TryParseExact(metin, ["dd.MM.yyyy", "d.M.yyyy"], CultureInfo.InvariantCulture, DateTimeStyles.None, out var t)) return t.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
         return metin;
     }
 
