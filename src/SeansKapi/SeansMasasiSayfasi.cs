@@ -387,7 +387,7 @@ public static class SeansMasasiSayfasi
             if (v)
             {
                 var gelmedi = r.Metin("durum") == "gelmedi";
-                var katildi = new RadioButton { Content = "Katıldı", GroupName = "yoklama-" + rid, IsChecked = !gelmedi, Margin = new Thickness(0, 0, 10, 0), VerticalAlignment = VerticalAlignment.Center };
+                var katildi = new RadioButton { Content = "Katıldı", GroupName = "yoklama-" + rid, IsChecked = r.Metin("durum") == "katildi", Margin = new Thickness(0, 0, 10, 0), VerticalAlignment = VerticalAlignment.Center };
                 var gelmedi2 = new RadioButton { Content = "Gelmedi", GroupName = "yoklama-" + rid, IsChecked = gelmedi, VerticalAlignment = VerticalAlignment.Center };
                 isaretler[rid] = katildi;
                 satir.Add(SkArayuz.JoinRow(katildi, gelmedi2));
@@ -493,7 +493,7 @@ public static class SeansMasasiSayfasi
         // Hızlı rezervasyon: seçilen üye için kayıt açılır; seans doluysa üye bekleme listesine eklenir.
         if (rezervasyonYazabilir && seans.Metin("durum") == "planli")
         {
-            var kayitli = rezervasyonlar.Where(r => r.Metin("durum") is not ("iptal" or "ders_iptal")).Select(r => r.Tam("uye_id")).ToHashSet();
+            var kayitli = rezervasyonlar.Where(r => r.Metin("durum") is not ("iptal" or "gec_iptal" or "ders_iptal")).Select(r => r.Tam("uye_id")).ToHashSet();
             var uyeG = Ui.AramaliSecim("Üye", app.Listele("uye", new Kosul { ["durum"] = new[] { "aktif", "aday" } }, "ad_soyad ASC")
                 .Where(u => !kayitli.Contains(u.Id))
                 .Select(u => new SecimOgesi(u.Id.ToString(Inv), u.Metin("ad_soyad") + " · " + SessionRules.Seviyeler.FirstOrDefault(x => x.Item1 == u.Metin("seviye")).Item2 + (u.Metin("durum") == "aday" ? " (aday)" : ""))).ToList(),
