@@ -12,15 +12,14 @@ namespace SeansKapi;
 public static class SkArayuz
 {
     /// <summary>Telefona hazır mesajla WhatsApp açan düğme; bağlantı kurulamazsa null.</summary>
-    public static System.Windows.Controls.Button WaButon(string telefon, string mesaj,
+    public static Button WaButon(string telefon, string mesaj,
         string etiket = "WhatsApp", bool yalnizSimge = false)
     {
         string url = SessionRules.WhatsAppLink(telefon, mesaj);
         if (url.Length == 0) return null;
         if (!yalnizSimge)
             return Ui.Buton(etiket, "hayalet", "whatsapp", delegate { Ileti.Baglanti(url); }, "WhatsApp'ta hazır mesajla aç");
-        Button bu = Ui.SimgeButon("whatsapp", etiket + ": hazır mesajla aç", delegate { Ileti.Baglanti(url); });
-        return bu;
+        return Ui.SimgeButon("whatsapp", etiket + ": hazır mesajla aç", delegate { Ileti.Baglanti(url); });
     }
 
     // ------------------------------------------------------------ ortak
@@ -45,7 +44,7 @@ public static class SkArayuz
                 ? Ui.Rozet("En az " + min + " kişi", "turuncu", compact: true) : null;
         string ad = tip?.MetinVeyaNull("ad") ?? "—";
         long sid = s.Id;
-        object dersHucre = baglanti ? (object)Ui.Baglanti(ad, () => Gezgin.Sayfa("seans-masasi", new { seans = sid })) : ad;
+        object dersHucre = baglanti ? Ui.Baglanti(ad, () => Gezgin.Sayfa("seans-masasi", new { seans = sid })) : ad;
         var doluY = Ui.Yazi(dolu + " / " + kap, boyut: 13);
         var hucre = JoinRow(doluY, s.Tam("bekleyen_sayisi") > 0 ? Ui.Yazi("+" + s.Tam("bekleyen_sayisi") + " bekleme", soluk: true, boyut: 11.5) : null,
             rozet);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
@@ -21,8 +20,8 @@ namespace SeansKapi
         {
             string hafta = TurkishFormat.TarihCoz(SessionRules.Metin(b.Al("hafta")))?.ToString("yyyy-MM-dd", Inv)
                 ?? TurkishFormat.Bugun();
-            string WeekStart = SessionRules.HaftaBasi(hafta);
-            string paz = TurkishFormat.TarihEkle(WeekStart, 6);
+            string haftaBasi = SessionRules.HaftaBasi(hafta);
+            string paz = TurkishFormat.TarihEkle(haftaBasi, 6);
             long salonId = Sayi(b.Al("salon"));
             long egitmenFiltre = Sayi(b.Al("egitmen"));
 
@@ -30,22 +29,22 @@ namespace SeansKapi
             var egitmenler = app.Listele("egitmen", new Kosul { ["aktif"] = 1 }, "ad_soyad ASC").ToDictionary(e => e.Id, e => e.Metin("ad_soyad"));
             var dersler = app.Listele("ders_tipi", new Kosul(), "ad ASC").ToDictionary(d => d.Id);
 
-            var kosul = new Kosul { ["tarih >="] = WeekStart, ["tarih <="] = paz };
+            var kosul = new Kosul { ["tarih >="] = haftaBasi, ["tarih <="] = paz };
             if (salonId > 0) kosul["salon_alan_id"] = salonId;
             if (egitmenFiltre > 0) kosul["egitmen_id"] = egitmenFiltre;
             var seanslar = app.Listele("ders_seans", kosul, "baslangic_saati ASC, salon_alan_id ASC");
 
-            var izgara = new SortedDictionary<string, Dictionary<int, List<CY.Veri.Kayit>>>(StringComparer.Ordinal);
+            var izgara = new SortedDictionary<string, Dictionary<int, List<Kayit>>>(StringComparer.Ordinal);
             foreach (var s in seanslar)
             {
-                int gun = SessionRules.GunArasi(WeekStart, SessionRules.Gun(s["tarih"]));
+                int gun = SessionRules.GunArasi(haftaBasi, SessionRules.Gun(s["tarih"]));
                 var bas = SessionRules.SaatMetni(s["baslangic_saati"]);
-                if (!izgara.TryGetValue(bas, out var satir)) izgara[bas] = satir = new Dictionary<int, List<CY.Veri.Kayit>>();
-                if (!satir.TryGetValue(gun, out var list)) satir[gun] = list = new List<CY.Veri.Kayit>();
+                if (!izgara.TryGetValue(bas, out var satir)) izgara[bas] = satir = new Dictionary<int, List<Kayit>>();
+                if (!satir.TryGetValue(gun, out var list)) satir[gun] = list = new List<Kayit>();
                 list.Add(s);
             }
 
-            var haftaG = Ui.Tarih("Hafta", Cevir.Tarih(WeekStart), false);
+            var haftaG = Ui.Tarih("Hafta", Cevir.Tarih(haftaBasi), false);
             haftaG.Width = 170;
             var salonG = Ui.Secim("Salon", salonlar.Select(kv => new SecimOgesi(kv.Key.ToString(Inv), kv.Value)), salonId > 0 ? salonId.ToString(Inv) : null, "Tüm salonlar");
             salonG.Width = 210;
@@ -59,7 +58,7 @@ namespace SeansKapi
                 b.Yenile();
             }
             var filtreB = Ui.Buton("Göster", "ikincil", "filtre", () =>
-                Reload(haftaG.Deger?.ToString("yyyy-MM-dd", Inv) ?? WeekStart, Sayi(salonG.SeciliDeger), Sayi(egitmenG.SeciliDeger)));
+                Reload(haftaG.Deger?.ToString("yyyy-MM-dd", Inv) ?? haftaBasi, Sayi(salonG.SeciliDeger), Sayi(egitmenG.SeciliDeger)));
             filtreB.VerticalAlignment = VerticalAlignment.Bottom;
 
             var filtre = new WrapPanel();
@@ -70,29 +69,29 @@ namespace SeansKapi
             }
 
             var nav = Ui.Yatay(8,
-                Ui.Buton("Önceki hafta", "hayalet", "geri", () => Reload(TurkishFormat.TarihEkle(WeekStart, -7), salonId, egitmenFiltre)),
+                Ui.Buton("Önceki hafta", "hayalet", "geri", () => Reload(TurkishFormat.TarihEkle(haftaBasi, -7), salonId, egitmenFiltre)),
                 Ui.Buton("Bu hafta", "hayalet", "takvim", () => Reload(TurkishFormat.Bugun(), salonId, egitmenFiltre)),
-                Ui.Buton("Sonraki hafta", "hayalet", "ileri", () => Reload(TurkishFormat.TarihEkle(WeekStart, 7), salonId, egitmenFiltre)));
+                Ui.Buton("Sonraki hafta", "hayalet", "ileri", () => Reload(TurkishFormat.TarihEkle(haftaBasi, 7), salonId, egitmenFiltre)));
 
             // Özet
-            var aktifAlan = seanslar.Where(s => s.Metin("durum") != "iptal").ToList();
-            long toplamKap = aktifAlan.Sum(s => s.Tam("kapasite"));
-            long toplamDolu = aktifAlan.Sum(s => s.Tam("dolu_sayisi"));
+            var aktifSeanslar = seanslar.Where(s => s.Metin("durum") != "iptal").ToList();
+            long toplamKap = aktifSeanslar.Sum(s => s.Tam("kapasite"));
+            long toplamDolu = aktifSeanslar.Sum(s => s.Tam("dolu_sayisi"));
             var ozet = Ui.DengeliIzgara(new UIElement[]
                 {
-                    Ui.Istatistik("Seans", aktifAlan.Count.ToString(TurkishFormat.Kultur), "takvim", "ana"),
+                    Ui.Istatistik("Seans", aktifSeanslar.Count.ToString(TurkishFormat.Kultur), "takvim", "ana"),
                     Ui.Istatistik("Dolu yer / kapasite", toplamDolu + " / " + toplamKap, "kullanicilar", "mavi"),
                     Ui.Istatistik("Haftalık doluluk", toplamKap > 0 ? "%" + TurkishFormat.SayiKisa((decimal)toplamDolu * 100 / toplamKap, 1) : "—", "pasta", "yesil"),
                     Ui.Istatistik("Bekleme listesi", seanslar.Sum(s => s.Tam("bekleyen_sayisi")).ToString(TurkishFormat.Kultur), "saat", "sari"),
                 }, 4, 16, 220);
 
             UIElement icerik = izgara.Count > 0
-                ? Ui.GenisTablo(ProgramIzgarasi(app, WeekStart, izgara, dersler, egitmenler, salonlar, salonId > 0), 1000)
+                ? Ui.GenisTablo(ProgramIzgarasi(app, haftaBasi, izgara, dersler, egitmenler, salonlar, salonId > 0), 1000)
                 : Ui.Bos("Bu hafta için seans yok. Önceki haftayı açıp \"Haftayı kopyala\" ile program oluşturabilir ya da tek tek seans ekleyebilirsiniz.", "takvim");
 
             var yigin = Ui.Dikey(16,
                 Ui.Kart(filtre), nav, ozet,
-                Ui.Kart(icerik, TurkishFormat.TarihBicim(WeekStart) + " – " + TurkishFormat.TarihBicim(paz)),
+                Ui.Kart(icerik, TurkishFormat.TarihBicim(haftaBasi) + " – " + TurkishFormat.TarihBicim(paz)),
                 Ui.Ipucu("Kırmızı: dolu, turuncu: %70 üzeri dolu, gri: iptal. Kutuya tıklayınca seans masası açılır."));
 
             if (app.Kimlik.RolIzinli(new[] { "resepsiyon" }) && seanslar.Count > 0)
@@ -105,21 +104,21 @@ namespace SeansKapi
                     if (!app.Kimlik.RolIzinli(new[] { "resepsiyon" })) { app.Bildir("hata", "Haftalık programı yalnızca yönetici ve resepsiyon kopyalayabilir."); return; }
                     int adet = (int)Math.Max(1, Math.Min(8, adetG.Deger ?? 1));
                     (int uretilen, int atlanan) sonuc = (0, 0);
-                    if (!KayitIslemleri.Dene(app, () => sonuc = app.Db.Islem(() => SessionRules.HaftaKopyala(app, WeekStart, adet, salonId > 0 ? salonId : null))))
+                    if (!KayitIslemleri.Dene(app, () => sonuc = app.Db.Islem(() => SessionRules.HaftaKopyala(app, haftaBasi, adet, salonId > 0 ? salonId : null))))
                         return;
                     app.Bildir(sonuc.uretilen > 0 ? "basari" : "uyari",
                         sonuc.uretilen + " seans oluşturuldu" + (sonuc.atlanan > 0 ? ", " + sonuc.atlanan + " seans zaten vardı ya da salon/eğitmen çakışması nedeniyle atlandı" : "") + ".");
                     KayitIslemleri.Duyur("ders_seans");
-                    Reload(TurkishFormat.TarihEkle(WeekStart, 7), salonId, egitmenFiltre);
+                    Reload(TurkishFormat.TarihEkle(haftaBasi, 7), salonId, egitmenFiltre);
                 });
                 kopyala.HorizontalAlignment = HorizontalAlignment.Left;
                 yigin.Children.Add(Ui.Kart(Ui.Dikey(10,
                     adetG,
-                    Ui.Ipucu(TurkishFormat.TarihBicim(WeekStart) + " – " + TurkishFormat.TarihBicim(paz) + " haftasındaki iptal edilmemiş seanslar" + (salonId > 0 ? " (yalnızca seçili salon)" : "") + " sonraki haftalara aynı gün ve saatte kopyalanır. Aynı salon ve saatte seansı olan günler ile salon / eğitmen çakışmaları atlanır; kapasite her seansta o günkü çalışır alet sayısından hesaplanır."),
+                    Ui.Ipucu(TurkishFormat.TarihBicim(haftaBasi) + " – " + TurkishFormat.TarihBicim(paz) + " haftasındaki iptal edilmemiş seanslar" + (salonId > 0 ? " (yalnızca seçili salon)" : "") + " sonraki haftalara aynı gün ve saatte kopyalanır. Aynı salon ve saatte seansı olan günler ile salon / eğitmen çakışmaları atlanır; kapasite her seansta o günkü çalışır alet sayısından hesaplanır."),
                     kopyala), "Seans üretimi"));
             }
 
-            var sayfa = new SayfaIcerigi(yigin) { AltBaslik = TurkishFormat.TarihBicim(WeekStart) + " – " + TurkishFormat.TarihBicim(paz) };
+            var sayfa = new SayfaIcerigi(yigin) { AltBaslik = TurkishFormat.TarihBicim(haftaBasi) + " – " + TurkishFormat.TarihBicim(paz) };
             if (app.Kimlik.Izin("ders_seans", "yaz"))
                 sayfa.Aksiyonlar.Add(Ui.Buton("Yeni seans", "ana", "ekle", () =>
                 {
@@ -130,14 +129,14 @@ namespace SeansKapi
 
         // --- Izgara ---
         private static UIElement ProgramIzgarasi(Uygulama app, string pzt,
-            SortedDictionary<string, Dictionary<int, List<CY.Veri.Kayit>>> izgara,
-            Dictionary<long, CY.Veri.Kayit> dersler, Dictionary<long, string> egitmenler,
+            SortedDictionary<string, Dictionary<int, List<Kayit>>> izgara,
+            Dictionary<long, Kayit> dersler, Dictionary<long, string> egitmenler,
             Dictionary<long, string> salonlar, bool salonSecili)
         {
-            var Grid = new Grid { SnapsToDevicePixels = true };
-            Grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(64) });
-            for (int k = 0; k < 7; k++) Grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star), MinWidth = 130 });
-            Grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            var tablo = new Grid { SnapsToDevicePixels = true };
+            tablo.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(64) });
+            for (int k = 0; k < 7; k++) tablo.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star), MinWidth = 130 });
+            tablo.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
             Border Hucre(int satir, int sutun, UIElement icerik, bool baslik = false)
             {
@@ -151,7 +150,7 @@ namespace SeansKapi
                 if (baslik) kenar.SetResourceReference(Border.BackgroundProperty, "HeaderBrush");
                 Grid.SetRow(kenar, satir);
                 Grid.SetColumn(kenar, sutun);
-                Grid.Children.Add(kenar);
+                tablo.Children.Add(kenar);
                 return kenar;
             }
 
@@ -170,7 +169,7 @@ namespace SeansKapi
             int satirNo = 1;
             foreach (var (saat, gunler) in izgara)
             {
-                Grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                tablo.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
                 Hucre(satirNo, 0, Ui.Yazi(saat, false, 12.5, true, true), true);
                 for (int k = 0; k < 7; k++)
                 {
@@ -183,12 +182,12 @@ namespace SeansKapi
                 satirNo++;
             }
 
-            var kapsa = new Border { BorderThickness = new Thickness(1, 1, 0, 0), Child = Grid, CornerRadius = new CornerRadius(4) };
+            var kapsa = new Border { BorderThickness = new Thickness(1, 1, 0, 0), Child = tablo, CornerRadius = new CornerRadius(4) };
             kapsa.SetResourceReference(Border.BorderBrushProperty, "LineBrush");
             return kapsa;
         }
 
-        private static UIElement SeansKutusu(Uygulama app, CY.Veri.Kayit s, Dictionary<long, CY.Veri.Kayit> dersler,
+        private static UIElement SeansKutusu(Uygulama app, Kayit s, Dictionary<long, Kayit> dersler,
             Dictionary<long, string> egitmenler, Dictionary<long, string> salonlar, bool salonSecili)
         {
             var ders = dersler.GetValueOrDefault(s.Tam("ders_tipi_id"));
@@ -201,7 +200,7 @@ namespace SeansKapi
             // Renk şeridi (ders renk koduna göre).
             string renk = SessionRules.Metin(ders?["renk"]);
             var serit = new Border { Width = 4, CornerRadius = new CornerRadius(3, 0, 0, 3) };
-            if (Regex.IsMatch(renk, "^#[0-9a-fA-F]{6}$")) serit.Background = new SolidColorBrush(CY.Arayuz.RenkAraclari.Coz(renk));
+            if (Regex.IsMatch(renk, "^#[0-9a-fA-F]{6}$")) serit.Background = new SolidColorBrush(RenkAraclari.Coz(renk));
             else serit.SetResourceReference(Border.BackgroundProperty, "AccentBrush");
             DockPanel.SetDock(serit, Dock.Left);
 

@@ -56,10 +56,10 @@ public static class SkRaporlar
         // Süreli üyelik geliri: dönemle çakışan göreli kısım
         foreach (var u in app.Db.Satirlar("SELECT `paket_id`, `baslangic_tarihi`, `bitis_tarihi`, `net_tutar`, `gecerlilik_gun` FROM `uyelik` WHERE `toplam_seans` = 0 AND `durum` != 'iptal' AND `baslangic_tarihi` <= ? AND `bitis_tarihi` >= ?", bitGun, basGun))
         {
-            var a = new[] { basGun, SessionRules.Gun(u["baslangic_tarihi"]) }.Max(StringComparer.Ordinal);
-            var c = new[] { bitGun, bugun, SessionRules.Gun(u["bitis_tarihi"]) }.Min(StringComparer.Ordinal);
-            if (string.CompareOrdinal(c, a) < 0) continue;
-            G(u.Tam("paket_id")).Kullanilan += Math.Min(u.Ondalik("net_tutar"), (SessionRules.GunArasi(a, c) + 1) * u.Ondalik("net_tutar") / Math.Max(1, u.Tam("gecerlilik_gun")));
+            var ilkGun = new[] { basGun, SessionRules.Gun(u["baslangic_tarihi"]) }.Max(StringComparer.Ordinal);
+            var sonGun = new[] { bitGun, bugun, SessionRules.Gun(u["bitis_tarihi"]) }.Min(StringComparer.Ordinal);
+            if (string.CompareOrdinal(sonGun, ilkGun) < 0) continue;
+            G(u.Tam("paket_id")).Kullanilan += Math.Min(u.Ondalik("net_tutar"), (SessionRules.GunArasi(ilkGun, sonGun) + 1) * u.Ondalik("net_tutar") / Math.Max(1, u.Tam("gecerlilik_gun")));
         }
 
         var satirlar = new List<object[]>();
@@ -145,7 +145,7 @@ public static class SkRaporlar
         sutun.Add(new TabloSutunu("Toplam", true));
         sutun.Add(new TabloSutunu("", false));
         var alt = new List<object> { Ui.Kalin("Toplam") };
-        alt.AddRange(toplam.Values.Select(v => (object)Ui.Kalin(TurkishFormat.ParaBicim(v))));
+        alt.AddRange(toplam.Values.Select(v => Ui.Kalin(TurkishFormat.ParaBicim(v))));
         alt.Add(Ui.Kalin(TurkishFormat.ParaBicim(toplam.Values.Sum())));
         alt.Add("");
         return Ui.Kart(Ui.Tablo(sutun, satirlar, alt, bos: "Açık tahsilat yok."), "Açık tutarlar (üye bazında)");

@@ -27,7 +27,7 @@ public static class SeansMasasiSayfasi
 
     public static object Ciz(Uygulama app, SayfaBaglami b)
     {
-        var sid = SessionRules.Metin(b.Al("seans")) is { } s && Cevir.SayisalMi(s) ? Cevir.Tam(SessionRules.Metin(b.Al("seans"))) : 0;
+        var sid = SessionRules.Metin(b.Al("seans")) is { } s && Cevir.SayisalMi(s) ? Cevir.Tam(s) : 0;
         if (sid == 0 && SessionRules.Metin(b.Al("v")) == "ders_seans")
         {
             sid = b.Id ?? 0;
@@ -96,9 +96,9 @@ public static class SeansMasasiSayfasi
         var sid = seans.Id;
         var rezervasyonlar = app.Listele("rezervasyon", new Kosul { ["ders_seans_id"] = sid }, "bekleme_sirasi ASC, id ASC");
         var uyeler = new Dictionary<long, Kayit>();
-        foreach (var yeniId in rezervasyonlar.Select(r => r.Tam("uye_id")))
+        foreach (var uyeId in rezervasyonlar.Select(r => r.Tam("uye_id")))
         {
-            uyeler.TryAdd(yeniId, app.Bul("uye", yeniId)!);
+            uyeler.TryAdd(uyeId, app.Bul("uye", uyeId)!);
         }
 
         var saglikGorur = app.Kimlik.Izin("olcum", "oku");
@@ -230,13 +230,13 @@ public static class SeansMasasiSayfasi
                 }
 
                 app.Kaydet("rezervasyon", new Kayit { ["durum"] = "iptal" }, rid);
-                var n = app.Bul("rezervasyon", rid)!;
-                mesaj = n.Metin("durum") == "iptal"
+                var guncel = app.Bul("rezervasyon", rid)!;
+                mesaj = guncel.Metin("durum") == "iptal"
                     ? "İptal edildi; kredi iade edildi."
-                    : (n.Bool("ucretsiz_gec_iptal") ? "Geç iptal: paketin bu ayki ücretsiz geç iptal hakkı kullanıldı, kredi iade edildi."
-                        : n.Metin("kredi_durumu") == "yandi" ? $"Geç iptal: {TurkishFormat.SayiKisa(n["kredi"], 2)} seans yandı (kurallar sözleşmede yazılıdır)."
+                    : (guncel.Bool("ucretsiz_gec_iptal") ? "Geç iptal: paketin bu ayki ücretsiz geç iptal hakkı kullanıldı, kredi iade edildi."
+                        : guncel.Metin("kredi_durumu") == "yandi" ? $"Geç iptal: {TurkishFormat.SayiKisa(guncel["kredi"], 2)} seans yandı (kurallar sözleşmede yazılıdır)."
                         : "Geç iptal kaydedildi.");
-                if (n.Metin("kredi_durumu") == "yandi")
+                if (guncel.Metin("kredi_durumu") == "yandi")
                 {
                     mesajTuru = "uyari";
                 }
@@ -358,7 +358,7 @@ public static class SeansMasasiSayfasi
         }
 
         var katilimcilar = rezervasyonlar.Where(r => r.Metin("durum") is "rezerve" or "katildi" or "gelmedi").ToList();
-        var v = seans.Metin("durum") != "iptal" && seans.Bos("hakedis_id") && (seans.Bos("yoklama_tamam") || yonetim)
+        var yoklamaAcik = seans.Metin("durum") != "iptal" && seans.Bos("hakedis_id") && (seans.Bos("yoklama_tamam") || yonetim)
             && zaman <= SessionRules.Simdi().AddHours(1) && (rezervasyonYazabilir || egitmenRol);
         var satirBilgileri = new List<object?[]>();
         for (var i = 0; i < katilimcilar.Count; i++)
@@ -384,13 +384,13 @@ public static class SeansMasasiSayfasi
                 Ui.IkiSatir(app.GorunumAdi("uyelik", r.Tam("uyelik_id")), DescribeMembership(r.Tam("uyelik_id"))),
                 Ui.SecimRozeti(app, "rezervasyon", "durum", r["durum"]),
             };
-            if (v)
+            if (yoklamaAcik)
             {
                 var gelmedi = r.Metin("durum") == "gelmedi";
                 var katildi = new RadioButton { Content = "Katıldı", GroupName = "yoklama-" + rid, IsChecked = r.Metin("durum") == "katildi", Margin = new Thickness(0, 0, 10, 0), VerticalAlignment = VerticalAlignment.Center };
-                var gelmedi2 = new RadioButton { Content = "Gelmedi", GroupName = "yoklama-" + rid, IsChecked = gelmedi, VerticalAlignment = VerticalAlignment.Center };
+                var gelmediSecenegi = new RadioButton { Content = "Gelmedi", GroupName = "yoklama-" + rid, IsChecked = gelmedi, VerticalAlignment = VerticalAlignment.Center };
                 isaretler[rid] = katildi;
-                satir.Add(SkArayuz.JoinRow(katildi, gelmedi2));
+                satir.Add(SkArayuz.JoinRow(katildi, gelmediSecenegi));
                 if (seviyeYetki)
                 {
                     var oneri = uye.Metin("seviye") switch { "baslangic" => "Orta", "orta" => "İleri", _ => null };
@@ -417,7 +417,7 @@ public static class SeansMasasiSayfasi
         {
             new("#"), new("Üye", false, "2*", 170), new("Alet"), new("Paket", false, "2*", 150), new("Durum"),
         };
-        if (v)
+        if (yoklamaAcik)
         {
             sutunlar.Add(new TabloSutunu("Yoklama"));
             if (seviyeYetki)
@@ -429,7 +429,7 @@ public static class SeansMasasiSayfasi
         sutunlar.Add(new TabloSutunu(""));
 
         UIElement? yoklamaAksiyonu = null;
-        if (v && katilimcilar.Count > 0)
+        if (yoklamaAcik && katilimcilar.Count > 0)
         {
             yoklamaAksiyonu = Ui.Buton(seans.Bos("yoklama_tamam") ? "Yoklamayı tamamla" : "Yoklamayı güncelle", "ana", "onay", SaveAttendance);
         }
@@ -444,7 +444,7 @@ public static class SeansMasasiSayfasi
             // Derse kapanış süresinden az kaldıysa otomatik yükseltme kapalıdır; bekleyenlere
             // WhatsApp ile haber verilir, boş yer varsa "Derse al" ile elle alınır.
             var kapanisSaat = SessionRules.Ayar(app, "bekleme_kapanis_saat", 2m);
-            var herkesParez = seans.Metin("durum") == "planli" && kalanSaat > 0 && kalanSaat < kapanisSaat;
+            var ilkOnaylayanAlir = seans.Metin("durum") == "planli" && kalanSaat > 0 && kalanSaat < kapanisSaat;
             var bosKisi = seans.Tam("kapasite") - seans.Tam("dolu_sayisi");
             var firma = app.Ayar("firma_adi") ?? "";
             var satirlar = new List<object?[]>();
@@ -455,7 +455,7 @@ public static class SeansMasasiSayfasi
                 var mesaj = $"Merhaba {uye.Metin("ad_soyad")}, {TurkishFormat.TarihBicim(seans["tarih"])} {SessionRules.SaatMetni(seans["baslangic_saati"])} {tip?.Metin("ad")} dersinde yer açıldı. Katılmak isterseniz hemen yanıtlayın, ilk onaylayan alır. {firma}";
                 var adSatiri = new List<UIElement> { Ui.Yazi(uye.Metin("ad_soyad"), false, 13) };
                 adSatiri.AddRange(BuildBadges(uye));
-                Action? JoinFromWaitlist = bosKisi > 0 && rezervasyonYazabilir
+                Action? derseAl = bosKisi > 0 && rezervasyonYazabilir
                     ? () =>
                     {
                         if (!KayitIslemleri.Dene(app, () =>
@@ -476,12 +476,12 @@ public static class SeansMasasiSayfasi
                     SkArayuz.JoinRow(adSatiri.ToArray()),
                     DescribeMembership(r.Tam("uyelik_id")),
                     SessionRules.Metin(r["aciklama"]),
-                    SkArayuz.JoinRow(SkArayuz.WaButon(uye.Metin("telefon"), mesaj), JoinFromWaitlist is null ? null : Ui.Buton("Derse al", "ikincil", "ekle", JoinFromWaitlist)),
+                    SkArayuz.JoinRow(SkArayuz.WaButon(uye.Metin("telefon"), mesaj), derseAl is null ? null : Ui.Buton("Derse al", "ikincil", "ekle", derseAl)),
                 });
             }
 
             var bekIcerik = Ui.Dikey(10);
-            if (herkesParez && bosKisi > 0)
+            if (ilkOnaylayanAlir && bosKisi > 0)
             {
                 bekIcerik.Children.Add(Ui.Uyari($"Derse {TurkishFormat.SayiKisa(kalanSaat, 1)} saat kaldı: otomatik yükseltme kapalı, \"ilk onaylayan alır\" modundasınız. Bekleyenlere WhatsApp ile haber verin."));
             }

@@ -12,9 +12,9 @@ public static class TakipSayfasi
     public static object Ciz(Uygulama app, SayfaBaglami b)
     {
         SessionRules.GunlukGuncelle(app, false);
-        var bu = TurkishFormat.Bugun();
+        var bugun = TurkishFormat.Bugun();
         var firma = app.Ayar("firma_adi") ?? string.Empty;
-        var tahsilat = app.Kimlik.Izin("satis", "yaz");
+        var satisYazabilir = app.Kimlik.Izin("satis", "yaz");
 
         // — Yenileme —— kalan seans 2 ve altında ya da paketin bitiş tarihi yaklaşmış
         var yenilemeler = new List<object[]>();
@@ -25,7 +25,7 @@ public static class TakipSayfasi
                 continue;
             }
             var seans = s.Tam("toplam_seans") > 0 ? $"{TurkishFormat.SayiKisa(s["kalan_seans"])} seans" : "süreli";
-            var gun = SessionRules.GunArasi(bu, s.Metin("bitis_tarihi"));
+            var gun = SessionRules.GunArasi(bugun, s.Metin("bitis_tarihi"));
             var uid = uye.Id;
             yenilemeler.Add(new object[] {
                 Baglanti(uid, uye.Metin("ad_soyad")),
@@ -36,8 +36,8 @@ public static class TakipSayfasi
                 SkArayuz.JoinRow(
                     SkArayuz.WaButon(uye.Metin("telefon"),
                         $"Merhaba {uye.Metin("ad_soyad")}, {s.Metin("_paket")} paketinizde {seans} kaldı ve paket {TurkishFormat.TarihBicim(s["bitis_tarihi"])} tarihinde bitiyor. Yeni dönem için paketinizi yenilemek ister misiniz? {firma}"),
-                    tahsilat
-                        ? Ui.Buton("Yenile", "ikincil", "sepet", () => CY.Arayuz.Gezgin.YeniKayit("satis", new { uye_id = uid }))
+                    satisYazabilir
+                        ? Ui.Buton("Yenile", "ikincil", "sepet", () => Gezgin.YeniKayit("satis", new { uye_id = uid }))
                         : null)
             });
         }
@@ -46,7 +46,7 @@ public static class TakipSayfasi
         var geciken = new List<object[]>();
         decimal toplamGeciken = 0;
         foreach (var t in app.Listele("tahsilat",
-                     new Kosul { ["vade_tarihi <"] = bu, ["durum"] = new[] { "planlandi", "kismi", "gecikti" } }, "vade_tarihi ASC"))
+                     new Kosul { ["vade_tarihi <"] = bugun, ["durum"] = new[] { "planlandi", "kismi", "gecikti" } }, "vade_tarihi ASC"))
         {
             var kalan = t.Ondalik("tutar") - t.Ondalik("odenen_tutar");
             if (kalan <= 0)
@@ -55,7 +55,7 @@ public static class TakipSayfasi
             }
             toplamGeciken += kalan;
             var uye = app.Bul("uye", t.Tam("uye_id"));
-            var gun = SessionRules.GunArasi(SessionRules.Gun(t["vade_tarihi"]), bu);
+            var gun = SessionRules.GunArasi(SessionRules.Gun(t["vade_tarihi"]), bugun);
             var tid = t.Id;
             geciken.Add(new object[] {
                 Baglanti(t.Tam("uye_id"), uye?.Metin("ad_soyad") ?? ""),
@@ -70,7 +70,7 @@ public static class TakipSayfasi
 
         // — Hareketsiz üye —— aktif ama son 14 günde katılımı yok —————————————
         var hareketsiz = new List<object[]>();
-        var esik = TurkishFormat.TarihEkle(bu, -14, "day");
+        var esik = TurkishFormat.TarihEkle(bugun, -14, "day");
         foreach (var row in app.Db.Satirlar(
                      "SELECT DISTINCT `uye_id` FROM `uyelik` WHERE `durum` = 'aktif' AND `baslangic_tarihi` <= ?", [esik]))
         {
@@ -111,7 +111,7 @@ public static class TakipSayfasi
                 SkArayuz.JoinRow(
                     SkArayuz.WaButon(u.Metin("telefon"),
                         $"Merhaba {u.Metin("ad_soyad")}, {firma} deneme dersi hakkında bilgi vermek isteriz. Size uygun gün ve saat hangisi? "),
-                    tahsilat ? Ui.Buton("Satış", "ikincil", "sepet", () => Gezgin.YeniKayit("satis", new { uye_id = aid })) : null)
+                    satisYazabilir ? Ui.Buton("Satış", "ikincil", "sepet", () => Gezgin.YeniKayit("satis", new { uye_id = aid })) : null)
             });
         }
 
@@ -121,7 +121,7 @@ public static class TakipSayfasi
                      "SELECT `id`, `ad_soyad`, `telefon`, `dogum_tarihi` FROM `uye` WHERE `durum` = 'aktif' AND `dogum_tarihi` IS NOT NULL"))
         {
             var d = u.Metin("dogum_tarihi");
-            if (d.Length >= 10 && d.Substring(5, 5) == bu.Substring(5, 5))
+            if (d.Length >= 10 && d.Substring(5, 5) == bugun.Substring(5, 5))
             {
                 dogum.Add(new object[] {
                     Baglanti(u.Id, u.Metin("ad_soyad")),
@@ -157,7 +157,7 @@ public static class TakipSayfasi
                 dogum, bos: "Kayıt bulunamadı.", varsayilanSirala: false), "Bugün doğum günü olanlar"));
         }
 
-        return new SayfaIcerigi(liste) { AltBaslik = TurkishFormat.TarihUzun(bu) };
+        return new SayfaIcerigi(liste) { AltBaslik = TurkishFormat.TarihUzun(bugun) };
     }
 
     /// <summary>Üye kaydını açan bağlantı.</summary>
