@@ -9,7 +9,7 @@ namespace SeansKapi;
 
 /// <summary>
 /// Seans Kapı belge üreticileri. Üyelik sözleşmesi, makbuz ve eğitmen hakediş dökümü.
-/// Hepsi <see cref="CY.Belge.BelgeIcerigi"/>'na yazar.
+/// Hepsi <see cref="BelgeYazici"/>'ya yazar.
 /// </summary>
 public static class SkBelgeler
 {

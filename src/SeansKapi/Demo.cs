@@ -1,5 +1,4 @@
 using CY.Veri;
-using Veri = CY.Veri;
 
 namespace SeansKapi;
 
@@ -14,7 +13,7 @@ public static class SkDemo
     static decimal Yuz(decimal x) => Math.Round(x / 100m, MidpointRounding.AwayFromZero) * 100m;
 
     static readonly System.Globalization.CultureInfo Inv = System.Globalization.CultureInfo.InvariantCulture;
-    static readonly KaydetSecenek O = KaydetSecenek.SessizSecenek;
+    static readonly KaydetSecenek Sessiz = KaydetSecenek.SessizSecenek;
 
     sealed class PaketBilgi { public long Id; public decimal Fiyat; public string Kategoriler = ""; }
     sealed class UyeBilgi { public long Id; public string Seviye = "baslangic"; public int Hamile; public HashSet<string> CategorySet = new(); public bool Hareketsiz; public bool Aday; }
@@ -42,9 +41,9 @@ public static class SkDemo
 
             // ------------------------------------------------------------------
             // Salon alanları ve aletler
-            long salon = app.Kaydet("salon_alan", new Kayit { ["ad"] = "Reformer Salonu", ["kapasite_kisi"] = 8, ["yerlesim_sutun"] = 4 }, null, null, O);
-            long matSalonu = app.Kaydet("salon_alan", new Kayit { ["ad"] = "Mat ve Yoga Salonu", ["kapasite_kisi"] = 14, ["yerlesim_sutun"] = 5 }, null, null, O);
-            long ozelOda = app.Kaydet("salon_alan", new Kayit { ["ad"] = "Özel Ders Odası", ["kapasite_kisi"] = 3, ["yerlesim_sutun"] = 4 }, null, null, O);
+            long salon = app.Kaydet("salon_alan", new Kayit { ["ad"] = "Reformer Salonu", ["kapasite_kisi"] = 8, ["yerlesim_sutun"] = 4 }, null, null, Sessiz);
+            long matSalonu = app.Kaydet("salon_alan", new Kayit { ["ad"] = "Mat ve Yoga Salonu", ["kapasite_kisi"] = 14, ["yerlesim_sutun"] = 5 }, null, null, Sessiz);
+            long ozelOda = app.Kaydet("salon_alan", new Kayit { ["ad"] = "Özel Ders Odası", ["kapasite_kisi"] = 3, ["yerlesim_sutun"] = 4 }, null, null, Sessiz);
 
             var alet = new Dictionary<string, long>();
             for (int i = 1; i <= 8; i++)
@@ -56,30 +55,30 @@ public static class SkDemo
                     ["son_bakim_tarihi"] = i == 3 ? TurkishFormat.TarihEkle(bugun, -86) : Demo.Tarih(-70, -10),
                     ["bakim_periyodu_gun"] = 90,
                     ["ariza_notu"] = i == 8 ? "Yay bağlantı halkası koptu; servis parçası bekleniyor." : null
-                }, null, null, O);
+                }, null, null, Sessiz);
             alet["R-09"] = app.Kaydet("alet", new Kayit
             {
                 ["kod"] = "R-09", ["salon_alan_id"] = ozelOda, ["tur"] = "reformer", ["konum_sira"] = 1,
                 ["marka_model"] = "Balanced Body Studio Reformer", ["son_bakim_tarihi"] = Demo.Tarih(-60, -5), ["bakim_periyodu_gun"] = 90
-            }, null, null, O);
+            }, null, null, Sessiz);
             alet["R-10"] = app.Kaydet("alet", new Kayit
             {
                 ["kod"] = "R-10", ["salon_alan_id"] = ozelOda, ["tur"] = "reformer", ["konum_sira"] = 2,
                 ["marka_model"] = "Balanced Body Studio Reformer", ["son_bakim_tarihi"] = Demo.Tarih(-60, -5), ["bakim_periyodu_gun"] = 90
-            }, null, null, O);
+            }, null, null, Sessiz);
             app.Kaydet("alet", new Kayit
             {
                 ["kod"] = "T-01", ["salon_alan_id"] = ozelOda, ["tur"] = "tower", ["konum_sira"] = 3,
                 ["marka_model"] = "Merrithew Cadillac", ["durum"] = "bakimda",
                 ["son_bakim_tarihi"] = TurkishFormat.TarihEkle(bugun, -95), ["bakim_periyodu_gun"] = 90,
                 ["ariza_notu"] = "Periyodik bakım: yay seti değişimi."
-            }, null, null, O);
+            }, null, null, Sessiz);
             app.Kaydet("alet", new Kayit
             {
                 ["kod"] = "C-01", ["salon_alan_id"] = ozelOda, ["tur"] = "chair",
                 ["konum_sira"] = 4, ["marka_model"] = "Wunda Chair",
                 ["son_bakim_tarihi"] = Demo.Tarih(-40, -5), ["bakim_periyodu_gun"] = 120
-            }, null, null, O);
+            }, null, null, Sessiz);
 
             // ------------------------------------------------------------------
             // Ders tipleri
@@ -90,46 +89,46 @@ public static class SkDemo
                 ["sure_dk"] = 50, ["varsayilan_kapasite"] = 8, ["kredi_degeri"] = 1, ["min_katilimci"] = 3,
                 ["egitmen_ucret_tipi"] = "kisi_basi", ["kisi_ucreti"] = 200, ["asgari_ders_ucreti"] = 800,
                 ["renk"] = "#16a34a", ["aciklama"] = "Temel reformer hareketleri, nefes ve core aktivasyonu."
-            }, null, null, O);
+            }, null, null, Sessiz);
             ders["orta"] = app.Kaydet("ders_tipi", new Kayit
             {
                 ["ad"] = "Reformer Orta", ["kategori"] = "grup_reformer", ["seviye"] = "orta", ["alet_turu"] = "reformer",
                 ["sure_dk"] = 50, ["varsayilan_kapasite"] = 8, ["kredi_degeri"] = 1, ["min_katilimci"] = 3,
                 ["egitmen_ucret_tipi"] = "sabit_arti_esik_ustu", ["sabit_ucret"] = 900, ["kisi_esigi"] = 4, ["kisi_ucreti"] = 150,
                 ["renk"] = "#2563eb"
-            }, null, null, O);
+            }, null, null, Sessiz);
             ders["ileri"] = app.Kaydet("ders_tipi", new Kayit
             {
                 ["ad"] = "Reformer İleri", ["kategori"] = "grup_reformer", ["seviye"] = "ileri", ["alet_turu"] = "reformer",
                 ["sure_dk"] = 50, ["varsayilan_kapasite"] = 6, ["kredi_degeri"] = 1, ["min_katilimci"] = 2,
                 ["egitmen_ucret_tipi"] = "sabit", ["sabit_ucret"] = 1100, ["renk"] = "#7c3aed"
-            }, null, null, O);
+            }, null, null, Sessiz);
             ders["mat"] = app.Kaydet("ders_tipi", new Kayit
             {
                 ["ad"] = "Mat Pilates", ["kategori"] = "grup_mat", ["seviye"] = "tum", ["alet_turu"] = "yok",
                 ["sure_dk"] = 55, ["varsayilan_kapasite"] = 14, ["kredi_degeri"] = 1, ["min_katilimci"] = 4,
                 ["egitmen_ucret_tipi"] = "kisi_basi", ["kisi_ucreti"] = 100, ["asgari_ders_ucreti"] = 600,
                 ["renk"] = "#d97706"
-            }, null, null, O);
+            }, null, null, Sessiz);
             ders["hamile"] = app.Kaydet("ders_tipi", new Kayit
             {
                 ["ad"] = "Hamile Pilates", ["kategori"] = "hamile", ["seviye"] = "hamile", ["alet_turu"] = "reformer",
                 ["sure_dk"] = 45, ["varsayilan_kapasite"] = 4, ["kredi_degeri"] = 1, ["min_katilimci"] = 1,
                 ["iptal_suresi_saat"] = 6, ["egitmen_ucret_tipi"] = "sabit", ["sabit_ucret"] = 900, ["renk"] = "#db2777",
                 ["aciklama"] = "Doktor onayıyla, 2. trimesterden itibaren."
-            }, null, null, O);
+            }, null, null, Sessiz);
             ders["ozel"] = app.Kaydet("ders_tipi", new Kayit
             {
                 ["ad"] = "Özel Ders 1:1", ["kategori"] = "ozel_ders", ["seviye"] = "tum", ["alet_turu"] = "reformer",
                 ["sure_dk"] = 55, ["varsayilan_kapasite"] = 1, ["kredi_degeri"] = 1, ["min_katilimci"] = 1,
                 ["iptal_suresi_saat"] = 24, ["egitmen_ucret_tipi"] = "sabit", ["sabit_ucret"] = 1200, ["renk"] = "#0f766e"
-            }, null, null, O);
+            }, null, null, Sessiz);
             ders["duet"] = app.Kaydet("ders_tipi", new Kayit
             {
                 ["ad"] = "Düet Reformer", ["kategori"] = "ozel_ders", ["seviye"] = "tum", ["alet_turu"] = "reformer",
                 ["sure_dk"] = 55, ["varsayilan_kapasite"] = 2, ["kredi_degeri"] = 1, ["min_katilimci"] = 2,
                 ["iptal_suresi_saat"] = 24, ["egitmen_ucret_tipi"] = "sabit", ["sabit_ucret"] = 1500, ["renk"] = "#0891b2"
-            }, null, null, O);
+            }, null, null, Sessiz);
 
             // ------------------------------------------------------------------
             // Eğitmenler
@@ -139,35 +138,35 @@ public static class SkDemo
                 ["ad_soyad"] = "Zeynep Arslan", ["telefon"] = Demo.Telefon(), ["eposta"] = "zeynep.arslan@ornek.com",
                 ["kullanici_id"] = egitmenK, ["calisma_tipi"] = "serbest_meslek", ["stopaj_orani"] = 20, ["kdv_mukellefi"] = 0, ["iban"] = Demo.Iban(),
                 ["uzmanliklar"] = "reformer,hamile,klinik", ["belge_bitis_tarihi"] = TurkishFormat.TarihEkle(bugun, 45), ["renk"] = "#be185d", ["aktif"] = 1
-            }, null, null, O);
+            }, null, null, Sessiz);
             egitmen["ayse"] = app.Kaydet("egitmen", new Kayit
             {
                 ["ad_soyad"] = "Ayşe Demir", ["telefon"] = Demo.Telefon(), ["eposta"] = "ayse.demir@ornek.com",
                 ["calisma_tipi"] = "bordrolu", ["stopaj_orani"] = 0, ["iban"] = Demo.Iban(), ["uzmanliklar"] = "mat,yoga",
                 ["belge_bitis_tarihi"] = TurkishFormat.TarihEkle(bugun, 420), ["renk"] = "#d97706", ["aktif"] = 1
-            }, null, null, O);
+            }, null, null, Sessiz);
             egitmen["can"] = app.Kaydet("egitmen", new Kayit
             {
                 ["ad_soyad"] = "Can Öztürk", ["telefon"] = Demo.Telefon(), ["eposta"] = "can.ozturk@ornek.com",
                 ["calisma_tipi"] = "serbest_meslek", ["stopaj_orani"] = 20, ["kdv_mukellefi"] = 1, ["iban"] = Demo.Iban(), ["uzmanliklar"] = "reformer,fonksiyonel",
                 ["belge_bitis_tarihi"] = TurkishFormat.TarihEkle(bugun, 200), ["ucret_ozel_kural"] = 1, ["sabit_ucret_ozel"] = 1000, ["kisi_ucreti_ozel"] = 230, ["renk"] = "#2563eb", ["aktif"] = 1
-            }, null, null, O);
+            }, null, null, Sessiz);
             egitmen["merve"] = app.Kaydet("egitmen", new Kayit
             {
                 ["ad_soyad"] = "Merve Şahin", ["telefon"] = Demo.Telefon(), ["eposta"] = "merve.sahin@ornek.com",
                 ["calisma_tipi"] = "sirket_faturali", ["stopaj_orani"] = 0, ["iban"] = Demo.Iban(), ["uzmanliklar"] = "hamile,mat,reformer",
                 ["belge_bitis_tarihi"] = TurkishFormat.TarihEkle(bugun, 25), ["renk"] = "#db2777", ["aktif"] = 1
-            }, null, null, O);
+            }, null, null, Sessiz);
 
             // ------------------------------------------------------------------
             // Paketler
-            var Packages = new Dictionary<string, PaketBilgi>();
+            var paketler = new Dictionary<string, PaketBilgi>();
             void RegisterPackage(string k, Kayit v)
             {
                 var d = v.Kopya();
                 if (!d.ContainsKey("kdv_orani")) d["kdv_orani"] = 20;
                 if (!d.ContainsKey("aktif")) d["aktif"] = 1;
-                Packages[k] = new PaketBilgi { Id = app.Kaydet("paket", d, null, null, O), Fiyat = v.Ondalik("fiyat"), Kategoriler = v.Metin("gecerli_kategoriler") };
+                paketler[k] = new PaketBilgi { Id = app.Kaydet("paket", d, null, null, Sessiz), Fiyat = v.Ondalik("fiyat"), Kategoriler = v.Metin("gecerli_kategoriler") };
             }
             RegisterPackage("r8", new Kayit { ["ad"] = "8 Ders Reformer", ["tur"] = "seans_paketi", ["seans_adedi"] = 8, ["gecerlilik_gun"] = 45, ["fiyat"] = 7200, ["gecerli_kategoriler"] = "grup_reformer", ["haftalik_limit"] = 3, ["aylik_ucretsiz_gec_iptal"] = 1, ["dondurma_hakki_gun"] = 10, ["dondurma_adedi"] = 1 });
             RegisterPackage("r12", new Kayit { ["ad"] = "12 Ders Reformer", ["tur"] = "seans_paketi", ["seans_adedi"] = 12, ["gecerlilik_gun"] = 60, ["fiyat"] = 9900, ["gecerli_kategoriler"] = "grup_reformer", ["haftalik_limit"] = 0, ["aylik_ucretsiz_gec_iptal"] = 1, ["dondurma_hakki_gun"] = 14, ["dondurma_adedi"] = 1 });
@@ -226,12 +225,12 @@ public static class SkDemo
                     ["kaynak"] = kaynaklar[i % kaynaklar.Length], ["kvkk_aydinlatma"] = 1,
                     ["kvkk_acik_riza"] = (i == 7 || i == 18) ? 0 : 1, // 8. ve 19. üyelerde KVKK açık rızası kasten yok (uyarı gözükür)
                     ["iys_izin"] = i % 3 == 0 ? 0 : 1, ["notlar"] = i == 10 ? "Sabah derslerini tercih ediyor." : null
-                }, null, null, O);
+                }, null, null, Sessiz);
                 var ui = new UyeBilgi { Id = uid, Seviye = pl.Seviye, Hamile = pl.Hamile, Hareketsiz = i == 8 };
                 uyeler.Add(ui);
                 foreach (var p in pl.Paketler)
                 {
-                    var pi = Packages[p.Anahtar];
+                    var pi = paketler[p.Anahtar];
                     string satisTarihi = TurkishFormat.TarihEkle(bugun, p.DayOffset);
                     int indirim = (p.Anahtar == "r12" && i % 5 == 0) ? 5 : 0;
                     string odemeAraci = Demo.Sec("kredi_karti", "kredi_karti", "nakit", "havale_eft");
@@ -246,7 +245,7 @@ public static class SkDemo
                     }, null, new[]
                     {
                         new Kayit { ["paket_id"] = pi.Id, ["miktar"] = 1, ["birim_fiyat"] = pi.Fiyat, ["indirim_yuzde"] = indirim, ["kdv_orani"] = 20 }
-                    }, O);
+                    }, Sessiz);
                     foreach (string d in pi.Kategoriler.Split(','))
                         ui.CategorySet.Add(d);
                 }
@@ -264,7 +263,7 @@ public static class SkDemo
                     ["kaynak"] = Demo.Sec("instagram", "google", "tavsiye"), ["aday_takip"] = takip,
                     ["kvkk_aydinlatma"] = 1, ["kvkk_acik_riza"] = 0,
                     ["notlar"] = "Bel ağrısı için pilatese başlamak istiyor."
-                }, null, null, O);
+                }, null, null, Sessiz);
                 adaylar.Add(uid);
                 if (plan is int pg)
                 {
@@ -273,7 +272,7 @@ public static class SkDemo
                     {
                         ["tarih"] = TurkishFormat.TarihEkle(bugun, pg), ["uye_id"] = uid, ["satis_temsilcisi"] = resepsiyonK,
                         ["durum"] = "onaylandi", ["odeme_sekli"] = "pesin", ["tahsil_edildi"] = 1, ["odeme_araci"] = "kredi_karti"
-                    }, null, new[] { new Kayit { ["paket_id"] = Packages["deneme"].Id, ["miktar"] = 1, ["birim_fiyat"] = Packages["deneme"].Fiyat, ["indirim_yuzde"] = 0, ["kdv_orani"] = 20 } }, O);
+                    }, null, new[] { new Kayit { ["paket_id"] = paketler["deneme"].Id, ["miktar"] = 1, ["birim_fiyat"] = paketler["deneme"].Fiyat, ["indirim_yuzde"] = 0, ["kdv_orani"] = 20 } }, Sessiz);
                     // Aday da reformer derslerine yazılabilsin diye listeye eklenir
                     uyeler.Add(new UyeBilgi { Id = uid, Seviye = "baslangic", CategorySet = { "grup_reformer" }, Aday = true });
                 }
@@ -285,7 +284,7 @@ public static class SkDemo
                 ["tarih"] = bugun, ["uye_id"] = adaylar[2], ["satis_temsilcisi"] = resepsiyonK,
                 ["durum"] = "taslak", ["odeme_sekli"] = "taksit", ["pesinat"] = 2000, ["taksit_sayisi"] = 2,
                 ["aciklama"] = "Deneme sonrası teklif; üye onayı bekleniyor."
-            }, null, new[] { new Kayit { ["paket_id"] = Packages["r8"].Id, ["miktar"] = 1, ["birim_fiyat"] = Packages["r8"].Fiyat, ["indirim_yuzde"] = 5, ["kdv_orani"] = 20 } }, O);
+            }, null, new[] { new Kayit { ["paket_id"] = paketler["r8"].Id, ["miktar"] = 1, ["birim_fiyat"] = paketler["r8"].Fiyat, ["indirim_yuzde"] = 5, ["kdv_orani"] = 20 } }, Sessiz);
 
             // Şehir dışına taşınıp pasife alınan üye
             string cikanAd = Demo.AdSoyad();
@@ -294,29 +293,29 @@ public static class SkDemo
                 ["ad_soyad"] = cikanAd, ["telefon"] = Demo.Telefon(), ["eposta"] = Demo.Eposta(cikanAd),
                 ["durum"] = "aktif", ["seviye"] = "orta", ["kaynak"] = "tavsiye",
                 ["kvkk_aydinlatma"] = 1, ["kvkk_acik_riza"] = 1
-            }, null, null, O);
+            }, null, null, Sessiz);
             app.Kaydet("satis", new Kayit
             {
                 ["tarih"] = TurkishFormat.TarihEkle(bugun, -160), ["uye_id"] = cikan, ["satis_temsilcisi"] = resepsiyonK,
                 ["durum"] = "onaylandi", ["odeme_sekli"] = "pesin", ["tahsil_edildi"] = 1, ["odeme_araci"] = "nakit"
-            }, null, new[] { new Kayit { ["paket_id"] = Packages["r8"].Id, ["miktar"] = 1, ["birim_fiyat"] = 6500, ["indirim_yuzde"] = 0, ["kdv_orani"] = 20 } }, O);
-            app.Kaydet("uye", new Kayit { ["durum"] = "pasif", ["notlar"] = "Şehir dışına taşındı." }, cikan, null, O);
+            }, null, new[] { new Kayit { ["paket_id"] = paketler["r8"].Id, ["miktar"] = 1, ["birim_fiyat"] = 6500, ["indirim_yuzde"] = 0, ["kdv_orani"] = 20 } }, Sessiz);
+            app.Kaydet("uye", new Kayit { ["durum"] = "pasif", ["notlar"] = "Şehir dışına taşındı." }, cikan, null, Sessiz);
 
             // Geçmiş bir seyahat dondurması
-            long aktifUyelikA = app.Db.DegerTam("SELECT `id` FROM `uyelik` WHERE `uye_id` = ? AND `durum` != 'iptal' ORDER BY `id` DESC LIMIT 1", uyeler[12].Id);
-            if (aktifUyelikA != 0)
+            long aktifUyelik = app.Db.DegerTam("SELECT `id` FROM `uyelik` WHERE `uye_id` = ? AND `durum` != 'iptal' ORDER BY `id` DESC LIMIT 1", uyeler[12].Id);
+            if (aktifUyelik != 0)
                 app.Kaydet("dondurma", new Kayit
                 {
-                    ["uyelik_id"] = aktifUyelikA, ["baslangic_tarihi"] = TurkishFormat.TarihEkle(bugun, -20), ["bitis_tarihi"] = TurkishFormat.TarihEkle(bugun, -11),
+                    ["uyelik_id"] = aktifUyelik, ["baslangic_tarihi"] = TurkishFormat.TarihEkle(bugun, -20), ["bitis_tarihi"] = TurkishFormat.TarihEkle(bugun, -11),
                     ["neden"] = "seyahat", ["durum"] = "onaylandi", ["aciklama"] = "Yurt dışı iş seyahati."
-                }, null, null, O);
+                }, null, null, Sessiz);
 
             // ------------------------------------------------------------------
             // Haftalık ders programı: üç hafta önceki hafta kurulur, sonra sistemin
             // haftayı kopyala özelliğiyle çoğaltılır
             // ------------------------------------------------------------------
-            string bu = SessionRules.HaftaBasi(bugun);
-            string oncekiHafta = TurkishFormat.TarihEkle(bu, -21);
+            string buHafta = SessionRules.HaftaBasi(bugun);
+            string oncekiHafta = TurkishFormat.TarihEkle(buHafta, -21);
 
             // kurallar: (gün, saat, tip, salon, eğitmen)
             (int d, string t, string k, long s, string e)[] weekly =
@@ -337,7 +336,7 @@ public static class SkDemo
                 {
                     ["tarih"] = TurkishFormat.TarihEkle(oncekiHafta, d - 1), ["baslangic_saati"] = t, ["ders_tipi_id"] = ders[k],
                     ["salon_alan_id"] = s, ["egitmen_id"] = egitmen[e], ["durum"] = "planli"
-                }, null, null, O);
+                }, null, null, Sessiz);
             SessionRules.HaftaKopyala(app, oncekiHafta, 4);
 
             // ------------------------------------------------------------------
@@ -383,7 +382,7 @@ public static class SkDemo
                     return app.Kaydet("rezervasyon", new Kayit
                     {
                         ["ders_seans_id"] = seansId, ["uye_id"] = uyeId, ["durum"] = "rezerve", ["kaynak"] = kaynak
-                    }, null, null, O);
+                    }, null, null, Sessiz);
                 }
                 catch (DogrulamaHatasi) { return null; }
                 catch (Hata e)
@@ -398,7 +397,7 @@ public static class SkDemo
                         string kat = app.Db.DegerMetin("SELECT `kategori` FROM `ders_tipi` WHERE `id` = ?", seans.Tam("ders_tipi_id"))!;
                         string reformerPaket = Demo.Sec("r8", "r12", "r12");
                         string anahtar = kat switch { "grup_reformer" => reformerPaket, "grup_mat" => "mat", "hamile" => "hamile", "ozel_ders" => "ozel", _ => "r12" };
-                        var pi = Packages[anahtar];
+                        var pi = paketler[anahtar];
                         string t = TurkishFormat.TarihEkle(SessionRules.Gun(seans["tarih"]), -(int)Demo.Sayi(0, 2));
                         if (string.CompareOrdinal(bugun, t) <= 0) t = bugun;
                         string odeme = pi.Fiyat > 9000 && Demo.Olasilik(50) ? "taksit" : "pesin";
@@ -409,7 +408,7 @@ public static class SkDemo
                             ["durum"] = "onaylandi", ["odeme_sekli"] = odeme,
                             ["pesinat"] = Yuz(pi.Fiyat * 0.3m), ["taksit_sayisi"] = 3, ["ilk_taksit_tarihi"] = TurkishFormat.TarihEkle(t, 30),
                             ["tahsil_edildi"] = 1, ["odeme_araci"] = arac, ["aciklama"] = "Paket yenileme"
-                        }, null, new[] { new Kayit { ["paket_id"] = pi.Id, ["miktar"] = 1, ["birim_fiyat"] = pi.Fiyat, ["indirim_yuzde"] = 0, ["kdv_orani"] = 20 } }, O);
+                        }, null, new[] { new Kayit { ["paket_id"] = pi.Id, ["miktar"] = 1, ["birim_fiyat"] = pi.Fiyat, ["indirim_yuzde"] = 0, ["kdv_orani"] = 20 } }, Sessiz);
                         yenileme[uyeId] = yenileme.GetValueOrDefault(uyeId) + 1;
                         return TryBookSeat(seansId, uyeId, kaynak, false);
                     }
@@ -442,12 +441,12 @@ public static class SkDemo
                 var uygunlar = EligibleMemberIds(anahtar);
                 Demo.Karistir(uygunlar);
                 long mevcut = app.Db.DegerTam("SELECT COUNT(*) FROM `rezervasyon` WHERE `ders_seans_id` = ? AND `durum` IN ('rezerve','bekleme')", seans.Id);
-                int baglanti = 0;
+                int deneme = 0;
                 foreach (long uid in uygunlar)
                 {
                     if (mevcut >= hedef) break;
-                    if (baglanti >= 12) break; // bir derse en çok 12 deneme
-                    baglanti++;
+                    if (deneme >= 12) break; // bir derse en çok 12 deneme
+                    deneme++;
                     string kaynak = Demo.Sec("resepsiyon", "resepsiyon", "whatsapp", "telefon");
                     if (TryBookSeat(seans.Id, uid, kaynak, true) != null) mevcut++;
                 }
@@ -465,11 +464,11 @@ public static class SkDemo
                     {
                         // İptallerin bir kısmı dersten 26 saat, kalanı 3 saat önce
                         int saat = Demo.Olasilik(55) ? 26 : 3;
-                        app.Kaydet("rezervasyon", new Kayit { ["durum"] = "iptal", ["iptal_zamani"] = zamanV.AddHours(-saat).ToString("yyyy-MM-dd HH:mm:ss", Inv) }, r.Id, null, O);
+                        app.Kaydet("rezervasyon", new Kayit { ["durum"] = "iptal", ["iptal_zamani"] = zamanV.AddHours(-saat).ToString("yyyy-MM-dd HH:mm:ss", Inv) }, r.Id, null, Sessiz);
                     }
                 if (!matIptal && anahtarlar[sv.Tam("ders_tipi_id")] == "mat" && string.CompareOrdinal(sv.Metin("tarih"), TurkishFormat.TarihEkle(bugun, -7)) < 0)
                 {
-                    app.Kaydet("ders_seans", new Kayit { ["durum"] = "iptal", ["iptal_nedeni"] = "En az katılımcı sayısına ulaşılmadı; üyelere WhatsApp ile bildirildi." }, sv.Id, null, O);
+                    app.Kaydet("ders_seans", new Kayit { ["durum"] = "iptal", ["iptal_nedeni"] = "En az katılımcı sayısına ulaşılmadı; üyelere WhatsApp ile bildirildi." }, sv.Id, null, Sessiz);
                     matIptal = true;
                 }
             }
@@ -478,54 +477,54 @@ public static class SkDemo
             long sonDersId = gecmisSeanslar.Count > 0 ? gecmisSeanslar[^1].Id : 0;
 
             // Geçmiş dersleri tamamla: yoklama ve eğitmen notları
-            bool okumaCikti = false;
+            bool yukseltmeYapildi = false;
             string[] notlar = { "Grup uyumlu, footwork serisinde yay artırıldı.", "İki üye bel hassasiyeti nedeniyle modifiye edildi.", "Yeni üyelere nefes ve neutral pelvis tekrarı yapıldı.", "Ders tempolu geçti; gelecek hafta jumpboard denenebilir." };
             foreach (var sv in gecmisSeanslar)
             {
                 var s = app.Bul("ders_seans", sv.Id);
                 if (s == null || s.Metin("durum") != "planli" || s.Id == sonDersId) continue;
                 var rezIdleri = new Dictionary<long, string>();
-                var katilanUyeler = new List<long>();
+                var rezListesi = new List<long>();
                 foreach (var r in app.Listele("rezervasyon", new Kosul { ["ders_seans_id"] = s.Id, ["durum"] = "rezerve" }))
                 {
                     rezIdleri[r.Id] = Demo.Olasilik(90) ? "katildi" : "gelmedi";
-                    katilanUyeler.Add(r.Id);
+                    rezListesi.Add(r.Id);
                 }
-                var okumaListe = new List<long>();
+                var yukseltilenler = new List<long>();
                 // Son 10 gündeki bir başlangıç dersinde ilk rezervasyonun aktif başlangıç üyesi ayrıca listelenir
-                if (!okumaCikti && anahtarlar[s.Tam("ders_tipi_id")] == "bas" && rezIdleri.Count > 0 && string.CompareOrdinal(s.Metin("tarih"), TurkishFormat.TarihEkle(bugun, -10)) >= 0)
+                if (!yukseltmeYapildi && anahtarlar[s.Tam("ders_tipi_id")] == "bas" && rezIdleri.Count > 0 && string.CompareOrdinal(s.Metin("tarih"), TurkishFormat.TarihEkle(bugun, -10)) >= 0)
                 {
-                    var okumaRez = app.Bul("rezervasyon", katilanUyeler[0]);
-                    var okumaU = okumaRez != null ? app.Bul("uye", okumaRez.Tam("uye_id")) : null;
-                    if (okumaU != null && okumaU.Metin("seviye") == "baslangic" && okumaU.Metin("durum") == "aktif")
+                    var yukseltRez = app.Bul("rezervasyon", rezListesi[0]);
+                    var yukseltUye = yukseltRez != null ? app.Bul("uye", yukseltRez.Tam("uye_id")) : null;
+                    if (yukseltUye != null && yukseltUye.Metin("seviye") == "baslangic" && yukseltUye.Metin("durum") == "aktif")
                     {
-                        okumaListe.Add(okumaU.Id);
-                        rezIdleri[okumaRez!.Id] = "katildi";
-                        okumaCikti = true;
+                        yukseltilenler.Add(yukseltUye.Id);
+                        rezIdleri[yukseltRez!.Id] = "katildi";
+                        yukseltmeYapildi = true;
                     }
                 }
-                SessionRules.YoklamaTamamla(app, s.Id, rezIdleri, okumaListe);
-                if (Demo.Olasilik(20)) app.Kaydet("ders_seans", new Kayit { ["egitmen_notu"] = Demo.Sec(notlar) }, s.Id, null, O);
+                SessionRules.YoklamaTamamla(app, s.Id, rezIdleri, yukseltilenler);
+                if (Demo.Olasilik(20)) app.Kaydet("ders_seans", new Kayit { ["egitmen_notu"] = Demo.Sec(notlar) }, s.Id, null, Sessiz);
             }
 
             // ------------------------------------------------------------------
             // Dondurmalar: bir üyede süren sağlık dondurması, bir üyede gelecek tarihli talep
             // ------------------------------------------------------------------
-            var lagUye = uyeler[16].Id;
-            long hareketsizlik = app.Db.DegerTam("SELECT `id` FROM `uyelik` WHERE `uye_id` = ? AND `durum` IN ('aktif','beklemede') ORDER BY `bitis_tarihi` DESC LIMIT 1", lagUye);
+            var dondurulanUye = uyeler[16].Id;
+            long hareketsizlik = app.Db.DegerTam("SELECT `id` FROM `uyelik` WHERE `uye_id` = ? AND `durum` IN ('aktif','beklemede') ORDER BY `bitis_tarihi` DESC LIMIT 1", dondurulanUye);
             if (hareketsizlik != 0)
                 app.Kaydet("dondurma", new Kayit
                 {
                     ["uyelik_id"] = hareketsizlik, ["baslangic_tarihi"] = TurkishFormat.TarihEkle(bugun, -2), ["bitis_tarihi"] = TurkishFormat.TarihEkle(bugun, 7),
                     ["neden"] = "saglik", ["durum"] = "onaylandi", ["aciklama"] = "Ayak bileği burkulması; ortopedi raporu getirdi."
-                }, null, null, O);
+                }, null, null, Sessiz);
             long yazTatili = app.Db.DegerTam("SELECT `id` FROM `uyelik` WHERE `uye_id` = ? AND `durum` IN ('aktif','beklemede') ORDER BY `bitis_tarihi` DESC LIMIT 1", uyeler[3].Id);
             if (yazTatili != 0)
                 app.Kaydet("dondurma", new Kayit
                 {
                     ["uyelik_id"] = yazTatili, ["baslangic_tarihi"] = TurkishFormat.TarihEkle(bugun, 6), ["bitis_tarihi"] = TurkishFormat.TarihEkle(bugun, 15),
                     ["neden"] = "seyahat", ["durum"] = "talep", ["aciklama"] = "Yaz tatili; telefonla talep etti."
-                }, null, null, O);
+                }, null, null, Sessiz);
 
             // ------------------------------------------------------------------
             // Sağlık notları ve ölçüm geçmişi
@@ -554,28 +553,28 @@ public static class SkDemo
                     app.Kaydet("olcum", new Kayit
                     {
                         ["uye_id"] = uid, ["tarih"] = TurkishFormat.TarihEkle(bugun, geri), ["egitmen_id"] = egitmenId,
-                        ["boy_cm"] = geri == -48 ? boy : (object)null, ["kilo_kg"] = k, ["yag_orani"] = yag, ["bel_cm"] = bel, ["kalca_cm"] = kalca,
-                        ["postur_notu"] = postur, ["saglik_notu"] = geri == -48 ? notu : (object)null, ["hedef"] = hedef
-                    }, null, null, O);
+                        ["boy_cm"] = geri == -48 ? boy : null, ["kilo_kg"] = k, ["yag_orani"] = yag, ["bel_cm"] = bel, ["kalca_cm"] = kalca,
+                        ["postur_notu"] = postur, ["saglik_notu"] = geri == -48 ? notu : null, ["hedef"] = hedef
+                    }, null, null, Sessiz);
                 }
             }
 
             // ------------------------------------------------------------------
             // Vadesi gelmiş taksitlerin tahsilatı; üç üyede ödenmemiş ve kısmi ödeme örnekleri
             // ------------------------------------------------------------------
-            var paketId = sonPaketDizinleri.Select(i => uyeler[i].Id).ToList();
-            var acikA = app.Listele("tahsilat", new Kosul { ["vade_tarihi <="] = bugun, ["durum"] = new[] { "planlandi", "kismi", "gecikti" } }, "vade_tarihi ASC");
-            foreach (var k in acikA)
+            var sonPaketUyeleri = sonPaketDizinleri.Select(i => uyeler[i].Id).ToList();
+            var acikTahsilatlar = app.Listele("tahsilat", new Kosul { ["vade_tarihi <="] = bugun, ["durum"] = new[] { "planlandi", "kismi", "gecikti" } }, "vade_tarihi ASC");
+            foreach (var k in acikTahsilatlar)
             {
-                int dizin = paketId.IndexOf(k.Tam("uye_id"));
+                int dizin = sonPaketUyeleri.IndexOf(k.Tam("uye_id"));
                 if (dizin >= 0)
                 {
                     // İlk üyenin vadesi gelmiş taksitleri yarı yarıya ödenir
                     if (dizin == 0 && k.Ondalik("odenen_tutar") <= 0)
-                        app.Kaydet("tahsilat", new Kayit { ["odenen_tutar"] = SessionRules.Yuvarla(k.Ondalik("tutar") / 2m, 2), ["odeme_tarihi"] = k["vade_tarihi"], ["odeme_sekli"] = "nakit", ["aciklama"] = k.Metin("aciklama") + " (kısmi)" }, k.Id, null, O);
+                        app.Kaydet("tahsilat", new Kayit { ["odenen_tutar"] = SessionRules.Yuvarla(k.Ondalik("tutar") / 2m, 2), ["odeme_tarihi"] = k["vade_tarihi"], ["odeme_sekli"] = "nakit", ["aciklama"] = k.Metin("aciklama") + " (kısmi)" }, k.Id, null, Sessiz);
                     continue; // diğerleri ödenmemiş kalır
                 }
-                app.Kaydet("tahsilat", new Kayit { ["odenen_tutar"] = k.Ondalik("tutar"), ["odeme_tarihi"] = k["vade_tarihi"], ["odeme_sekli"] = Demo.Sec("kredi_karti", "havale_eft", "nakit") }, k.Id, null, O);
+                app.Kaydet("tahsilat", new Kayit { ["odenen_tutar"] = k.Ondalik("tutar"), ["odeme_tarihi"] = k["vade_tarihi"], ["odeme_sekli"] = Demo.Sec("kredi_karti", "havale_eft", "nakit") }, k.Id, null, Sessiz);
             }
 
             // ------------------------------------------------------------------
@@ -589,9 +588,9 @@ public static class SkDemo
             {
                 var h = hakedisler[i];
                 if (i == 0)
-                    app.Kaydet("egitmen_hakedis", new Kayit { ["durum"] = "odendi", ["esmm_no"] = "ESMM" + Saat.Simdi.Year + "000" + Demo.Sayi(100, 999).ToString(Inv), ["odeme_tarihi"] = bugun }, h.Id, null, O);
+                    app.Kaydet("egitmen_hakedis", new Kayit { ["durum"] = "odendi", ["esmm_no"] = "ESMM" + Saat.Simdi.Year + "000" + Demo.Sayi(100, 999).ToString(Inv), ["odeme_tarihi"] = bugun }, h.Id, null, Sessiz);
                 else if (i == 1)
-                    app.Kaydet("egitmen_hakedis", new Kayit { ["durum"] = "onaylandi", ["ek_odeme"] = 750, ["aciklama"] = "Ders ücretleri + 3 paket satış primi" }, h.Id, null, O);
+                    app.Kaydet("egitmen_hakedis", new Kayit { ["durum"] = "onaylandi", ["ek_odeme"] = 750, ["aciklama"] = "Ders ücretleri + 3 paket satış primi" }, h.Id, null, Sessiz);
             }
             // ------------------------------------------------------------------
             SessionRules.GunlukGuncelle(app, true);

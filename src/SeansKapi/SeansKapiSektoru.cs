@@ -31,8 +31,8 @@ public sealed class SeansKapiSektoru : ArayuzSektoru
         d.DetayEk("uyelik", (u, app) => SkArayuz.UyelikDetay(u, app));
         d.SatirRengi("uyelik", (k, app) =>
         {
-            var d0 = k.Metin("durum");
-            if (d0 == "bitti" || d0 == "iptal") return "gri";
+            var durum = k.Metin("durum");
+            if (durum == "bitti" || durum == "iptal") return "gri";
             return k.Tam("toplam_seans") > 0 && k.Ondalik("kalan_seans") <= 2 ? "sari" : null;
         });
 

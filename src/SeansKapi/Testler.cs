@@ -11,7 +11,7 @@ namespace SeansKapi;
 public static class SkTestler
 {
     static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
-    static readonly KaydetSecenek O = KaydetSecenek.SessizSecenek;
+    static readonly KaydetSecenek Sessiz = KaydetSecenek.SessizSecenek;
 
     static string RastgeleEk()
     {
@@ -29,28 +29,28 @@ public static class SkTestler
         var egitmen = app.Kaydet("egitmen", new Kayit
         {
             ["ad_soyad"] = "Test Eğitmen " + ek, ["calisma_tipi"] = "serbest_meslek", ["stopaj_orani"] = 20, ["aktif"] = 1
-        }, secenek: O);
+        }, secenek: Sessiz);
         var dt = app.Kaydet("ders_tipi", Birlestir(dersEk, new Kayit
         {
             ["ad"] = "Test Reformer " + ek, ["kategori"] = "grup_reformer", ["seviye"] = "baslangic", ["alet_turu"] = "reformer",
             ["sure_dk"] = 50, ["varsayilan_kapasite"] = 8, ["kredi_degeri"] = 1, ["min_katilimci"] = 1,
             ["egitmen_ucret_tipi"] = "sabit", ["sabit_ucret"] = 900, ["aktif"] = 1
-        }), secenek: O);
+        }), secenek: Sessiz);
         var paket = app.Kaydet("paket", Birlestir(paketEk, new Kayit
         {
             ["ad"] = "Test 8 Ders " + ek, ["tur"] = "seans_paketi", ["seans_adedi"] = 8, ["gecerlilik_gun"] = 60, ["fiyat"] = 8000,
             ["kdv_orani"] = 20, ["aylik_ucretsiz_gec_iptal"] = 1, ["dondurma_hakki_gun"] = 14, ["dondurma_adedi"] = 1, ["aktif"] = 1
-        }), secenek: O);
+        }), secenek: Sessiz);
         return new Hazirlik(ek, egitmen, dt, paket);
     }
 
     static (long Salon, List<long> Aletler) SalonYap(Uygulama app, int aletSayisi)
     {
         var ek = RastgeleEk();
-        var salon = app.Kaydet("salon_alan", new Kayit { ["ad"] = "Test salonu " + ek, ["kapasite_kisi"] = 10, ["yerlesim_sutun"] = 3 }, secenek: O);
+        var salon = app.Kaydet("salon_alan", new Kayit { ["ad"] = "Test salonu " + ek, ["kapasite_kisi"] = 10, ["yerlesim_sutun"] = 3 }, secenek: Sessiz);
         var liste = new List<long>();
         for (var i = 1; i <= aletSayisi; i++)
-            liste.Add(app.Kaydet("alet", new Kayit { ["kod"] = "T" + ek + "-" + i, ["salon_alan_id"] = salon, ["tur"] = "reformer", ["konum_sira"] = i, ["durum"] = "aktif" }, secenek: O));
+            liste.Add(app.Kaydet("alet", new Kayit { ["kod"] = "T" + ek + "-" + i, ["salon_alan_id"] = salon, ["tur"] = "reformer", ["konum_sira"] = i, ["durum"] = "aktif" }, secenek: Sessiz));
         return (salon, liste);
     }
 
@@ -62,20 +62,20 @@ public static class SkTestler
         {
             ["ad_soyad"] = "Test Üye " + Random.Shared.Next(1000, 9999), ["telefon"] = Telefon("0555"), ["durum"] = "aktif",
             ["seviye"] = seviye, ["hamile"] = hamile, ["kvkk_acik_riza"] = 1
-        }, secenek: O);
+        }, secenek: Sessiz);
         var paket = app.Bul("paket", paketId);
         app.Kaydet("satis", new Kayit { ["tarih"] = TurkishFormat.Bugun(), ["uye_id"] = uye, ["durum"] = "onaylandi", ["odeme_sekli"] = "pesin", ["tahsil_edildi"] = 1, ["odeme_araci"] = "nakit" },
-            dt: new[] { new Kayit { ["paket_id"] = paketId, ["miktar"] = 1, ["birim_fiyat"] = paket.Ondalik("fiyat"), ["indirim_yuzde"] = 0, ["kdv_orani"] = paket.Ondalik("kdv_orani") } }, secenek: O);
+            dt: new[] { new Kayit { ["paket_id"] = paketId, ["miktar"] = 1, ["birim_fiyat"] = paket.Ondalik("fiyat"), ["indirim_yuzde"] = 0, ["kdv_orani"] = paket.Ondalik("kdv_orani") } }, secenek: Sessiz);
         return uye;
     }
 
-    static long Rez(Uygulama app, long seans, long uye) => app.Kaydet("rezervasyon", new Kayit { ["ders_seans_id"] = seans, ["uye_id"] = uye, ["durum"] = "rezerve" }, secenek: O);
+    static long Rez(Uygulama app, long seans, long uye) => app.Kaydet("rezervasyon", new Kayit { ["ders_seans_id"] = seans, ["uye_id"] = uye, ["durum"] = "rezerve" }, secenek: Sessiz);
 
     static Kayit UyelikBul(Uygulama app, long uye) =>
         app.Listele("uyelik", new Kosul { ["uye_id"] = uye }, "id DESC", 1).FirstOrDefault();
 
     static long Seans(Uygulama app, Hazirlik c, long salon, string tarih, string saat, long? dt = null) =>
-        app.Kaydet("ders_seans", new Kayit { ["tarih"] = tarih, ["baslangic_saati"] = saat, ["ders_tipi_id"] = dt ?? c.Dt, ["salon_alan_id"] = salon, ["egitmen_id"] = c.Egitmen, ["durum"] = "planli" }, secenek: O);
+        app.Kaydet("ders_seans", new Kayit { ["tarih"] = tarih, ["baslangic_saati"] = saat, ["ders_tipi_id"] = dt ?? c.Dt, ["salon_alan_id"] = salon, ["egitmen_id"] = c.Egitmen, ["durum"] = "planli" }, secenek: Sessiz);
 
     public static void Kaydet(Davranis d)
     {
@@ -95,13 +95,13 @@ public static class SkTestler
             app.Dogrula(alet1 > 0 && alet1 != app.Bul("rezervasyon", r2).Tam("alet_id"), "Her üyeye ayrı alet atanmalı.");
 
             // Birinin aletini arızaya al → o üye boş alete taşınmalı
-            app.Kaydet("alet", new Kayit { ["durum"] = "arizali" }, id: alet1, secenek: O);
+            app.Kaydet("alet", new Kayit { ["durum"] = "arizali" }, id: alet1, secenek: Sessiz);
             var rA = app.Bul("rezervasyon", r1);
             app.Dogrula(rA.Metin("durum") == "rezerve" && rA.Tam("alet_id") > 0 && rA.Tam("alet_id") != alet1, "Arızada üye boş alete taşınmalı; durum: " + rA.Metin("durum") + ", alet: " + rA.Metin("alet_id"));
             app.Dogrula(app.Bul("ders_seans", seans).Tam("kapasite") == 2, "Bir alet arızalanınca kapasite 2 olmalı.");
 
             // Taşındığı alet de bakıma girince yer kalmaz → kredi iadesiyle bekleme listesi
-            app.Kaydet("alet", new Kayit { ["durum"] = "bakimda" }, id: rA.Tam("alet_id"), secenek: O);
+            app.Kaydet("alet", new Kayit { ["durum"] = "bakimda" }, id: rA.Tam("alet_id"), secenek: Sessiz);
             var rB = app.Bul("rezervasyon", r1);
             app.Dogrula(rB.Metin("durum") == "bekleme" && rB.Metin("kredi_durumu") == "iade" && rB.Tam("bekleme_sirasi") == 0,
                 "Boş alet kalmayınca üye kredisi iade edilip bekleme listesinin başına alınmalı; durum: " + rB.Metin("durum") + "/" + rB.Metin("kredi_durumu"));
@@ -127,11 +127,11 @@ public static class SkTestler
             var rb = app.Bul("rezervasyon", r3);
             app.Dogrula(rb.Metin("durum") == "bekleme" && rb.Tam("bekleme_sirasi") == 1 && rb.Metin("kredi_durumu") == "yok",
                 "Dolu seansta üçüncü üye bekleme listesine 1. sıradan, kredisiz girmeli; durum: " + rb.Metin("durum"));
-            var b0 = UyelikBul(app, u3);
-            app.Dogrula(b0.Ondalik("rezerve_seans") == 0m, "Bekleyen üyenin kredisi bloke edilmemeli.");
+            var bekleyenUyelik = UyelikBul(app, u3);
+            app.Dogrula(bekleyenUyelik.Ondalik("rezerve_seans") == 0m, "Bekleyen üyenin kredisi bloke edilmemeli.");
 
             // İlk üye iptal eder → yer açılır; bekleyen üye otomatik rezerve edilir
-            app.Kaydet("rezervasyon", new Kayit { ["durum"] = "iptal" }, id: r1, secenek: O);
+            app.Kaydet("rezervasyon", new Kayit { ["durum"] = "iptal" }, id: r1, secenek: Sessiz);
             var ri = app.Bul("rezervasyon", r1);
             app.Dogrula(ri.Metin("durum") == "iptal" && ri.Metin("kredi_durumu") == "iade", "21 gün önce yapılan iptal ücretsiz olmalı (kredi iade); bulunan: " + ri.Metin("durum") + "/" + ri.Metin("kredi_durumu"));
             rb = app.Bul("rezervasyon", r3);
@@ -157,7 +157,7 @@ public static class SkTestler
                 var s = SessionRules.Simdi().AddHours(saat);
                 var seans = Seans(app, c, salon, s.ToString("yyyy-MM-dd", Inv), s.ToString("HH:mm", Inv));
                 var r = Rez(app, seans, uye);
-                app.Kaydet("rezervasyon", new Kayit { ["durum"] = "iptal" }, id: r, secenek: O);
+                app.Kaydet("rezervasyon", new Kayit { ["durum"] = "iptal" }, id: r, secenek: Sessiz);
                 rz.Add(app.Bul("rezervasyon", r));
             }
             app.Dogrula(rz[0].Metin("durum") == "gec_iptal" && rz[0].Metin("kredi_durumu") == "iade" && rz[0].Tam("ucretsiz_gec_iptal") == 1,
@@ -169,7 +169,7 @@ public static class SkTestler
                 "Pakette 1 yanan seans ve 7 kalan olmalı; bulunan yanan " + uy.Metin("yanan_seans") + ", kalan " + uy.Metin("kalan_seans"));
 
             // Yöneticinin geç iptali geçersiz sayması: kredi geri dönmeli
-            app.Kaydet("rezervasyon", new Kayit { ["durum"] = "iptal" }, id: rz[1].Id, secenek: O);
+            app.Kaydet("rezervasyon", new Kayit { ["durum"] = "iptal" }, id: rz[1].Id, secenek: Sessiz);
             app.Dogrula(UyelikBul(app, uye).Ondalik("kalan_seans") == 8m, "Yönetici geç iptal yanmasını geri alınca seans iade edilmeli.");
         });
 
@@ -185,7 +185,7 @@ public static class SkTestler
             app.Dogrula(hata, "Başlangıç seviyesindeki üye ileri derse yazılamamalı.");
 
             // İleri seviyeye alınınca yazılabilmeli
-            app.Kaydet("uye", new Kayit { ["seviye"] = "ileri" }, id: uye, secenek: O);
+            app.Kaydet("uye", new Kayit { ["seviye"] = "ileri" }, id: uye, secenek: Sessiz);
             var r = Rez(app, seans, uye);
             app.Dogrula(app.Bul("rezervasyon", r).Metin("durum") == "rezerve", "Seviyesi yükseltilen üye ileri derse yazılabilmeli.");
 
@@ -194,7 +194,7 @@ public static class SkTestler
             {
                 ["ad"] = "Test Hamile " + c.Ek, ["kategori"] = "hamile", ["seviye"] = "hamile", ["alet_turu"] = "reformer",
                 ["sure_dk"] = 45, ["varsayilan_kapasite"] = 4, ["kredi_degeri"] = 1, ["aktif"] = 1
-            }, secenek: O);
+            }, secenek: Sessiz);
             var hSeans = Seans(app, c, salon, TurkishFormat.TarihEkle(TurkishFormat.Bugun(), 22), "09:00", dtHamile);
             var hata2 = false;
             try { Rez(app, hSeans, uye); } catch (Hata e) { hata2 = e.Message.Contains("Hamile", StringComparison.Ordinal); }
@@ -207,7 +207,7 @@ public static class SkTestler
             {
                 ["uyelik_id"] = uyelik.Id, ["baslangic_tarihi"] = TurkishFormat.TarihEkle(TurkishFormat.Bugun(), 30), ["bitis_tarihi"] = TurkishFormat.TarihEkle(TurkishFormat.Bugun(), 39),
                 ["durum"] = "onaylandi", ["limit_disi"] = 0
-            }, secenek: O);
+            }, secenek: Sessiz);
             uyelik = app.Bul("uyelik", uyelik.Id);
             app.Dogrula(uyelik.Metin("bitis_tarihi") == TurkishFormat.TarihEkle(eskiBitis, 10) && uyelik.Tam("dondurulan_gun") == 10,
                 "Onaylı 10 günlük dondurma bitişi 10 gün uzatmalı; bulunan " + uyelik.Metin("bitis_tarihi"));
@@ -218,7 +218,7 @@ public static class SkTestler
                 {
                     ["uyelik_id"] = uyelik.Id, ["baslangic_tarihi"] = TurkishFormat.TarihEkle(TurkishFormat.Bugun(), 45), ["bitis_tarihi"] = TurkishFormat.TarihEkle(TurkishFormat.Bugun(), 51),
                     ["durum"] = "onaylandi", ["limit_disi"] = 0
-                }, secenek: O);
+                }, secenek: Sessiz);
             }
             catch (Hata) { hata3 = true; }
             app.Dogrula(hata3, "Paketin dondurma hakkını (14 gün / 1 kez) aşan dondurma engellenmeli.");
@@ -231,9 +231,9 @@ public static class SkTestler
                 new Kayit { ["seans_adedi"] = 12, ["fiyat"] = 9000 });
 
             // Sabit tarihli satış: 1000 peşinat + 3 taksit, ilk taksit 31.01; sonraki vadeler ay sonuna taşınır
-            var uye = app.Kaydet("uye", new Kayit { ["ad_soyad"] = "Test Aday " + c.Ek, ["telefon"] = Telefon("0544"), ["durum"] = "aday" }, secenek: O);
+            var uye = app.Kaydet("uye", new Kayit { ["ad_soyad"] = "Test Aday " + c.Ek, ["telefon"] = Telefon("0544"), ["durum"] = "aday" }, secenek: Sessiz);
             var satis = app.Kaydet("satis", new Kayit { ["tarih"] = "2026-01-31", ["uye_id"] = uye, ["durum"] = "onaylandi", ["odeme_sekli"] = "taksit", ["pesinat"] = 1000, ["taksit_sayisi"] = 3, ["ilk_taksit_tarihi"] = "2026-01-31", ["tahsil_edildi"] = 1, ["odeme_araci"] = "kredi_karti" },
-                dt: new[] { new Kayit { ["paket_id"] = c.Paket, ["miktar"] = 1, ["birim_fiyat"] = 9000, ["indirim_yuzde"] = 0, ["kdv_orani"] = 20 } }, secenek: O);
+                dt: new[] { new Kayit { ["paket_id"] = c.Paket, ["miktar"] = 1, ["birim_fiyat"] = 9000, ["indirim_yuzde"] = 0, ["kdv_orani"] = 20 } }, secenek: Sessiz);
             var plan = app.Listele("tahsilat", new Kosul { ["satis_id"] = satis }, "taksit_no ASC");
             var tutarlar = plan.Select(t => SessionRules.Yuvarla(t.Ondalik("tutar"), 2)).ToList();
             app.Dogrula(tutarlar.SequenceEqual(new[] { 1000m, 2666.66m, 2666.66m, 2666.68m }),
@@ -250,14 +250,14 @@ public static class SkTestler
             app.Dogrula(Math.Abs(s.Ondalik("kdv_toplam") - 1500m) < 0.01m, "KDV dahil 9000 ₺ satışta KDV 1500 ₺ olmalı; bulunan " + s.Metin("kdv_toplam"));
 
             // Deneme dersi paketi: aynı telefona ikinci kez satılamamalı
-            var deneme = app.Kaydet("paket", new Kayit { ["ad"] = "Test Deneme " + c.Ek, ["tur"] = "deneme_dersi", ["seans_adedi"] = 1, ["gecerlilik_gun"] = 14, ["fiyat"] = 500, ["kdv_orani"] = 20, ["aktif"] = 1 }, secenek: O);
+            var deneme = app.Kaydet("paket", new Kayit { ["ad"] = "Test Deneme " + c.Ek, ["tur"] = "deneme_dersi", ["seans_adedi"] = 1, ["gecerlilik_gun"] = 14, ["fiyat"] = 500, ["kdv_orani"] = 20, ["aktif"] = 1 }, secenek: Sessiz);
             app.Kaydet("satis", new Kayit { ["tarih"] = TurkishFormat.Bugun(), ["uye_id"] = uye, ["durum"] = "onaylandi", ["odeme_sekli"] = "pesin" },
-                dt: new[] { new Kayit { ["paket_id"] = deneme, ["miktar"] = 1, ["birim_fiyat"] = 500, ["indirim_yuzde"] = 0, ["kdv_orani"] = 20 } }, secenek: O);
+                dt: new[] { new Kayit { ["paket_id"] = deneme, ["miktar"] = 1, ["birim_fiyat"] = 500, ["indirim_yuzde"] = 0, ["kdv_orani"] = 20 } }, secenek: Sessiz);
             var hata = false;
             try
             {
                 app.Kaydet("satis", new Kayit { ["tarih"] = TurkishFormat.Bugun(), ["uye_id"] = uye, ["durum"] = "onaylandi", ["odeme_sekli"] = "pesin" },
-                    dt: new[] { new Kayit { ["paket_id"] = deneme, ["miktar"] = 1, ["birim_fiyat"] = 500, ["indirim_yuzde"] = 0, ["kdv_orani"] = 20 } }, secenek: O);
+                    dt: new[] { new Kayit { ["paket_id"] = deneme, ["miktar"] = 1, ["birim_fiyat"] = 500, ["indirim_yuzde"] = 0, ["kdv_orani"] = 20 } }, secenek: Sessiz);
             }
             catch (Hata e) { hata = e.Message.Contains("deneme", StringComparison.Ordinal); }
             app.Dogrula(hata, "Aynı telefona ikinci deneme dersi satılamamalı.");
@@ -267,7 +267,7 @@ public static class SkTestler
             app.Dogrula(Math.Abs(seansUcret.Tutar - 1200m) < 0.01m, "6 katılımcılı seans ücreti 1200 ₺ olmalı; bulunan " + TurkishFormat.SayiKisa(seansUcret.Tutar, 2));
 
             // Hakediş: serbest meslek eğitmen %20 stopaj
-            var hak = app.Kaydet("egitmen_hakedis", new Kayit { ["egitmen_id"] = c.Egitmen, ["donem_bas"] = TurkishFormat.AyBasi(), ["donem_bit"] = TurkishFormat.AySonu(), ["ders_toplami"] = seansUcret.Tutar, ["durum"] = "taslak" }, secenek: O);
+            var hak = app.Kaydet("egitmen_hakedis", new Kayit { ["egitmen_id"] = c.Egitmen, ["donem_bas"] = TurkishFormat.AyBasi(), ["donem_bit"] = TurkishFormat.AySonu(), ["ders_toplami"] = seansUcret.Tutar, ["durum"] = "taslak" }, secenek: Sessiz);
             var h = app.Bul("egitmen_hakedis", hak);
             app.Dogrula(Math.Abs(h.Ondalik("stopaj_tutari") - 240m) < 0.01m && Math.Abs(h.Ondalik("net_odenecek") - 960m) < 0.01m,
                 "Serbest meslek eğitmende %20 stopaj 240 ₺, net 960 ₺ olmalı; bulunan " + h.Metin("stopaj_tutari") + " / " + h.Metin("net_odenecek"));
